@@ -1,0 +1,11 @@
+namespace FendeVia.GoogleAnalytics.Core
+{
+    /// <summary>
+    /// Byte-backed choice between POST and GET.
+    /// </summary>
+    public enum SendMethod : byte
+    {
+        Post,
+        Get,
+    }
+}

@@ -1,0 +1,462 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading.Tasks;
+using FendeVia.GoogleAnalytics.Core;
+using FendeVia.GoogleAnalytics.Core.Parameters;
+
+namespace TubeSaver.GoogleAnalytics
+{
+    /// <summary>
+    /// The valid categories for event tracking.
+    /// </summary>
+    public enum EventCategory : byte
+    {
+        /// <summary>
+        /// Install, upgrade... events
+        /// </summary>
+        Lifecycle,
+
+        /// <summary>
+        /// Download event
+        /// </summary>
+        Download,
+
+        /// <summary>
+        /// Download failed event
+        /// </summary>
+        DownloadFailed,
+
+        /// <summary>
+        /// Settings change
+        /// </summary>
+        Settings
+    }
+
+    /// <summary>
+    /// Process-wide singleton; Initialize must run before any Send method, since those use the hits
+    /// tracker and event data that Initialize creates.
+    /// </summary>
+    public sealed class TubeSaverGAHitsTracker
+    {
+        /// <summary>
+        /// Built eagerly at type load; the private constructor leaves every field unset until
+        /// Initialize.
+        /// </summary>
+        private static readonly TubeSaverGAHitsTracker _gaHitTracker = new TubeSaverGAHitsTracker();
+        private HitsTracker _hitsTracker;
+        private List<KeyValuePair<string, string>> _httpHeaders;
+
+        /// <summary>
+        /// One event payload object is shared and mutated by every event send, so concurrent sends
+        /// can overwrite each other's category, action and label before a hit is built.
+        /// </summary>
+        private TubeSaverEventTrackingData _eventTrackingData;
+
+        public static TubeSaverGAHitsTracker Instance => _gaHitTracker;
+
+        public string ClientID { get; private set; }
+
+        public string TrackingID { get; private set; }
+
+        public string CurrentVersion { get; private set; }
+
+        private TubeSaverGAHitsTracker()
+        {
+        }
+
+        public async Task<SendingHitResult> SendInstallHitAsync()
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Install");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendUninstallHitAsync()
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Uninstall");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendUpgradeHitAsync(string upgradeFromVersion)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Upgrade", upgradeFromVersion);
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendStartWithAutoBootHitAsync()
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Start", "Automatic start at boot");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendStartWithManualHitAsync()
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Start", "Manual");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendExitWithClosingComputerHitAsync()
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Exit", "Exit at shutdown");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendExitWithManualHitAsync()
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Exit", "Manual");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendChangeStartWithWindowsAsync(bool isStartWithWindows)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Start With Windows", isStartWithWindows ? "True" : "False");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendMinimizeToSystemtrayAsync(bool isMinimizeToSystemtray)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Minimize To Systemtray", isMinimizeToSystemtray ? "True" : "False");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendMonitorClipboardAsync(bool isMonitorClipboard)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Is Monitor Clipboard", isMonitorClipboard ? "True" : "False");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendAutoStartUnfinishedTasksAsync(bool isAutoStartUnfinishedTasks)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Is Auto Start Unfinished Tasks", isAutoStartUnfinishedTasks ? "True" : "False");
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendChangeParallelDownloadCountAsync(int parallelDownloadCount)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Parallel Download Count", parallelDownloadCount.ToString());
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendExceptionHitAsync(string description, BooleanFlag isFatal = BooleanFlag.Yes)
+        {
+            // Descriptions over 150 characters are cut to the first 150; a null description throws
+            // here.
+            if (description.Length > 150)
+            {
+                description = description.Substring(0, 150);
+            }
+
+            var exceptionTrack = GenerateExceptionTackingData(description, isFatal);
+            var result = await _hitsTracker.SendHit(SendMethod.Get, exceptionTrack);
+            return result;
+        }
+
+        /// <summary>
+        /// Sends a crash as an event instead of an exception hit, so the description travels as the
+        /// event label.
+        /// </summary>
+        public async Task<SendingHitResult> SendExceptionEventHitAsync(string description, string category = "Crash", string action = "TubeSaver")
+        {
+            var eventTrackingParameters = new EventTrackingParameters(category, action);
+
+            // Labels over 500 characters are cut to the first 500; a null description throws here.
+            if (description.Length > 500)
+            {
+                description = description.Substring(0, 500);
+            }
+
+            eventTrackingParameters.Label = description;
+
+            // Reuses the shared event payload but leaves its custom dimensions as the last event
+            // send set them.
+            _eventTrackingData.EventTrackingParameters = eventTrackingParameters;
+
+            var result = await _hitsTracker.SendHit(SendMethod.Get, _eventTrackingData);
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendDownloadHitAsync(string websiteName)
+        {
+            var eventTrack = GenerateEventTackingData(EventCategory.Download, websiteName);
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public async Task<SendingHitResult> SendDownloadFailedHitAsync(string websiteName, string url)
+        {
+            // Uses the Download category, not DownloadFailed; the URL becomes the label.
+            var eventTrack = GenerateEventTackingData(EventCategory.Download, websiteName, url);
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
+
+            return result;
+        }
+
+        public void Initialize(string currentVersion)
+        {
+            // Both null and empty versions are rejected, each with ArgumentNullException.
+            if (string.IsNullOrEmpty(currentVersion))
+            {
+                throw new ArgumentNullException(nameof(currentVersion));
+            }
+
+            CurrentVersion = currentVersion;
+
+            // The client ID must exist before InitBaseParameters, which copies it into the user
+            // parameters.
+            GenerateRandomClientID();
+            TrackingID = "UA-XXXXXXXXX-X";
+
+            InitBaseParameters();
+            _httpHeaders = new List<KeyValuePair<string, string>>();
+
+            //the format as follow:
+            //TubeSaver PC/1.0 (Win32NT; 6.2.9200.0; Windows 8)
+            _httpHeaders.Add(new KeyValuePair<string, string>("User-Agent",
+                string.Format("TubeSaver PC/1.0 ({0}; {1}; {2})",
+                    Environment.OSVersion.Platform.ToString(), Environment.OSVersion.Version.ToString(),
+                    Environment.OSVersion.VersionString)));
+
+            _hitsTracker = new HitsTracker();
+            _hitsTracker.HttpHeaders = _httpHeaders;
+        }
+
+        /// <summary>
+        /// Removes the stored ID so the next Initialize creates a new one; the in-memory ClientID
+        /// stays as it was until then.
+        /// </summary>
+        public void CleanLocalSavedClientID()
+        {
+            DeleteRegistryValue("ClientID");
+        }
+
+        /// <summary>
+        /// Keeps one ID per Windows user across runs: the stored value is reused, and a new GUID is
+        /// written only when none is found.
+        /// </summary>
+        private void GenerateRandomClientID()
+        {
+            var clientIdKeyName = "ClientID";
+            ClientID = ReadRegistryValue(clientIdKeyName);
+
+            // A failed registry read also returns empty, so a read error yields a new ID for this
+            // run.
+            if (string.IsNullOrEmpty(ClientID))
+            {
+                ClientID = Guid.NewGuid().ToString();
+                WriteRegistryValue(clientIdKeyName, ClientID);
+            }
+        }
+
+        /// <summary>
+        /// Returns an empty string when the key or value is missing or any exception occurs.
+        /// </summary>
+        private static string ReadRegistryValue(string keyName)
+        {
+            try
+            {
+                using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
+                   Microsoft.Win32.RegistryView.Default))
+                {
+                    // Opened writable although only read; a denied write access throws and falls
+                    // through to the empty result.
+                    var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true);
+                    if (key == null)
+                    {
+                        return string.Empty;
+                    }
+
+                    if (key.GetValue(keyName) == null)
+                    {
+                        return string.Empty;
+                    }
+
+                    var obj = key.GetValue(keyName);
+                    return obj == null ? string.Empty : obj.ToString();
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// Creates the key on first use; any failure is swallowed, so the ID then lasts only for
+        /// this process.
+        /// </summary>
+        private static void WriteRegistryValue(string keyName, object value)
+        {
+            try
+            {
+                using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
+                   Microsoft.Win32.RegistryView.Default))
+                {
+                    var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true);
+                    if (key == null)
+                    {
+                        key = localMachine32.CreateSubKey(@"SOFTWARE\TubeSaver");
+                    }
+
+                    key.SetValue(keyName, value);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private static void DeleteRegistryValue(string keyName)
+        {
+            try
+            {
+                using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
+                   Microsoft.Win32.RegistryView.Default))
+                {
+                    var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true);
+                    if (key != null)
+                    {
+                        // A missing value throws, which the catch swallows, so deleting twice has
+                        // no effect.
+                        key.DeleteValue(keyName);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Builds the shared event payload once; language and resolution are captured here and not
+        /// refreshed for later events.
+        /// </summary>
+        private void InitBaseParameters()
+        {
+            var generalParameters = new GeneralParameters(TrackingID);
+
+            var userParameters = new UserParameters(ClientID);
+
+            var appTrackingParameters = new AppTrackingParameters()
+            {
+                ApplicationName = "TubeSaver PC",
+                ApplicationVersion = CurrentVersion
+            };
+
+            var systemInfoParameters = new SystemInfoParameters();
+            // Uses the installed OS UI culture, not the current thread's culture.
+            systemInfoParameters.UserLanguage = CultureInfo.InstalledUICulture.Name;
+            systemInfoParameters.ScreenResolution = GetNativeScreenResolution();
+
+            _eventTrackingData = new TubeSaverEventTrackingData(generalParameters, userParameters,
+                appTrackingParameters, systemInfoParameters);
+        }
+
+        /// <summary>
+        /// Reads the physical desktop size, which is not scaled by DPI virtualization as logical
+        /// metrics can be; returns empty on failure.
+        /// </summary>
+        private string GetNativeScreenResolution()
+        {
+            try
+            {
+                var hdc = Win32API.GetDC(IntPtr.Zero);
+                const int DESKTOPVERTRES = 117;
+                const int DESKTOPHORZRES = 118;
+
+                var horizonalRes = Win32API.GetDeviceCaps(hdc, DESKTOPHORZRES);
+                var verticalRes = Win32API.GetDeviceCaps(hdc, DESKTOPVERTRES);
+
+                // Release the screen DC with the same null window handle used to get it.
+                Win32API.ReleaseDC(IntPtr.Zero, hdc);
+
+                // Example: a 1920 by 1080 desktop gives "1920x1080".
+                return string.Format("{0}x{1}", horizonalRes.ToString(), verticalRes.ToString());
+            }
+            catch (Exception)
+            {
+            }
+
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// Replaces event fields and custom dimensions on the shared payload and returns that same
+        /// object, so earlier returned values change too.
+        /// </summary>
+        private TubeSaverEventTrackingData GenerateEventTackingData(EventCategory category, string action, string label = null, long? value = null, IDictionary<byte, string> dimensionData = null)
+        {
+            var eventTrackingParameters = new EventTrackingParameters(category.ToString(), action);
+            eventTrackingParameters.Label = label;
+            eventTrackingParameters.Value = value;
+
+            _eventTrackingData.EventTrackingParameters = eventTrackingParameters;
+
+            // Null dimensions clear any left by a previous call so they do not leak into this hit.
+            if (dimensionData == null)
+                _eventTrackingData.CustomDimensionParameters = null;
+            else
+                _eventTrackingData.CustomDimensionParameters = new CustomDimensionParameters(dimensionData);
+
+            return _eventTrackingData;
+        }
+
+        /// <summary>
+        /// Builds a fresh payload per exception, so exception hits do not share state with event
+        /// hits and re-read the screen resolution each time.
+        /// </summary>
+        private TubeSaverExceptionTrackingData GenerateExceptionTackingData(string description, BooleanFlag isFatal)
+        {
+            var generalParameters = new GeneralParameters(TrackingID);
+
+            var userParameters = new UserParameters(ClientID);
+
+            var appTrackingParameters = new AppTrackingParameters()
+            {
+                ApplicationName = "TubeSaver PC",
+                ApplicationVersion = CurrentVersion
+            };
+
+            var systemInfoParameters = new SystemInfoParameters();
+            systemInfoParameters.UserLanguage = CultureInfo.InstalledUICulture.Name;
+            systemInfoParameters.ScreenResolution = GetNativeScreenResolution();
+
+            // The nested initializer sets fields on the object created by the constructor,
+            // replacing its "Crash" defaults.
+            return new TubeSaverExceptionTrackingData(generalParameters, userParameters, appTrackingParameters,
+                systemInfoParameters)
+            {
+                ExceptionsParameters =
+            {
+                Description = description,
+                IsFatal = isFatal
+            }
+            };
+        }
+    }
+}

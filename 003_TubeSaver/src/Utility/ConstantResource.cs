@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+
+namespace TubeSaver.Utility
+{
+    public sealed class ConstantResource
+    {
+        /// <summary>
+        /// All paths are worked out once, when the type is first used. The database and log files
+        /// sit inside ProgramDataFolder.
+        /// </summary>
+        public static readonly string ProgramDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tube Saver");
+        public static readonly string DatabaseFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Tube Saver\TubeSaver.db");
+        public static readonly string LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Tube Saver\TubeSaverLog.txt");
+        public static readonly string DefaultVideoSavePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "Tube Saver");        
+        /// <summary>
+        /// Based on the working directory at first use, which is not necessarily the folder the
+        /// program runs from.
+        /// </summary>
+        public static readonly string UpdateManagerPath = Path.Combine(Environment.CurrentDirectory, "TubeSaverUpdater.exe");
+        public static readonly int MaxTryDownloadCount = 3;
+
+        public static readonly string CheckUpgradeAddress = "https://api.tools.example/version/v1.0/windows/00000000-0000-0000-0000-000000000000";
+    }
+}
