@@ -18,7 +18,7 @@ namespace TubeSaver.GoogleAnalytics
             // can overwrite both fields after construction.
             ExceptionsParameters = new ExceptionsParameters();
             ExceptionsParameters.Description = "Crash";
-            ExceptionsParameters.IsFatal = BooleanFlag.Yes;
+            ExceptionsParameters.IsFatal = BooleanFlag.True;
         }
 
         protected override string ProducePlainPayloadData()

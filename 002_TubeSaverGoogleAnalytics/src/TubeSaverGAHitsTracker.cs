@@ -161,7 +161,7 @@ namespace TubeSaver.GoogleAnalytics
             return result;
         }
 
-        public async Task<SendingHitResult> SendExceptionHitAsync(string description, BooleanFlag isFatal = BooleanFlag.Yes)
+        public async Task<SendingHitResult> SendExceptionHitAsync(string description, BooleanFlag isFatal = BooleanFlag.True)
         {
             // Descriptions over 150 characters are cut to the first 150; a null description throws
             // here.
