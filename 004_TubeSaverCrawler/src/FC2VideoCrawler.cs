@@ -34,6 +34,7 @@ namespace TubeSaver.Crawler
             HttpWebResponse Response1 = (HttpWebResponse)reqmem.GetResponse();
             CookieContainer cc = new CookieContainer();
             cc.Add(Response1.Cookies);
+            Response1.Close();
 
             // The content id is the alphanumeric run after "content/". For example,
             // ".../content/20160608FibFJwwv" gives "20160608FibFJwwv".

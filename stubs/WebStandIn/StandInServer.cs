@@ -171,9 +171,9 @@ namespace WebStandIn
         private string MapToFile(string target)
         {
             var path = target;
-            Uri absolute;
-            if (Uri.TryCreate(target, UriKind.Absolute, out absolute))
+            if (target.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
             {
+                var absolute = new Uri(target);
                 path = absolute.AbsolutePath;
                 if (!absolute.IsLoopback)
                 {

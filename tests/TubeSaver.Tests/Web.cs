@@ -19,7 +19,7 @@ namespace TubeSaver.Tests
 
         static Web()
         {
-            Server = new StandInServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pages"));
+            Server = new StandInServer(Path.Combine(Path.GetDirectoryName(typeof(Web).Assembly.Location), "Pages"));
             Server.Start();
             var proxy = Server.BaseAddress.TrimEnd('/');
             WebRequest.DefaultWebProxy = new WebProxy(proxy);

@@ -1,0 +1,1 @@
+<?xml version="1.0"?><fc2><url>http://fc2.test/clip.flv</url></fc2>
