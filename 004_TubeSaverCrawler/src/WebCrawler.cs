@@ -1,4 +1,7 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace TubeSaver.Crawler
 {
@@ -50,6 +53,44 @@ namespace TubeSaver.Crawler
                 default:
                     return VideoFormat.MP4;
             }
+        }
+
+        /// <summary>
+        /// Reads a height label such as "720p" into its quality band, the bands of BreakCrawler:
+        /// below 300 is 240p, below 400 360p, below 500 480p, below 800 720p, and 1080p above.
+        /// </summary>
+        protected VideoQuality GetVideoQuality(string heightLabel)
+        {
+            var height = int.Parse(Regex.Match(heightLabel, @"\d+").Value);
+            if (height < 300)
+            {
+                return VideoQuality.VR_240P;
+            }
+            if (height < 400)
+            {
+                return VideoQuality.VR_360P;
+            }
+            if (height < 500)
+            {
+                return VideoQuality.VR_480P;
+            }
+            return height < 800 ? VideoQuality.VR_720P : VideoQuality.VR_1080P;
+        }
+
+        /// <summary>
+        /// Reads the JSON object of a page script from the brace that ends the first match of the
+        /// pattern; the reader stops at the object's end, whatever script follows. Null when the
+        /// pattern is not found.
+        /// </summary>
+        protected static JObject ReadEmbeddedObject(string html, string patternEndingInBrace)
+        {
+            var start = Regex.Match(html, patternEndingInBrace);
+            if (!start.Success)
+            {
+                return null;
+            }
+
+            return JObject.Load(new JsonTextReader(new StringReader(html.Substring(start.Index + start.Length - 1))));
         }
     }
 }

@@ -39,8 +39,9 @@ namespace TubeSaver.Tests
                 "http://dm.test/720.mp4", VideoFormat.MP4, VideoQuality.VR_720P);
 
             // The playlist form turns into the fixed https video address, which is not served here.
+            var connects = Web.Count("CONNECT www.dailymotion.com:443");
             Assert.ThrowsAny<Exception>(() => crawler.RetrieveVideoInfo("http://www.dailymotion.com/playlist/x1#video=x3pb7hl"));
-            Assert.True(Web.Received("CONNECT www.dailymotion.com:443"));
+            Assert.Equal(connects + 1, Web.Count("CONNECT www.dailymotion.com:443"));
             Assert.Throws<IndexOutOfRangeException>(() => crawler.RetrieveVideoInfo("http://www.dailymotion.com/playlist/x1"));
         }
 
@@ -90,8 +91,9 @@ namespace TubeSaver.Tests
                 "http://mc.test/hd.mp4", VideoFormat.MP4, VideoQuality.VR_720P);
 
             // A yt- id goes to the fixed https YouTube address, which is not served here.
+            var connects = Web.Count("CONNECT www.youtube.com:443");
             Assert.ThrowsAny<Exception>(() => crawler.RetrieveVideoInfo(Web.Url("metacafe/watch/yt-qUOsqTajnKs/kid/")));
-            Assert.True(Web.Received("CONNECT www.youtube.com:443"));
+            Assert.Equal(connects + 1, Web.Count("CONNECT www.youtube.com:443"));
         }
 
         [Fact]
@@ -120,8 +122,10 @@ namespace TubeSaver.Tests
         [Fact]
         public void FC2AsksItsApiForTheStreamAddress()
         {
+            const string api = "http://himado.in/fc2/api/fc2flvPath.php?up_id=20160608FibFJwwv&ck=";
+            var asked = Web.Count(api);
             AssertFC2Clip(new FC2VideoCrawler().RetrieveVideoInfo("http://video.fc2.com/ru/content/20160608FibFJwwv"));
-            Assert.True(Web.Received("http://himado.in/fc2/api/fc2flvPath.php?up_id=20160608FibFJwwv&ck="));
+            Assert.Equal(asked + 1, Web.Count(api));
         }
 
         [Fact]
@@ -173,6 +177,56 @@ namespace TubeSaver.Tests
             Assert.Equal("http://yt.test/videoplayback?itag=137&id=1&signature=HGFEACBD", deciphered.DownloadMetadatas[1].VideoAddress);
             Assert.Equal("http://yt.test/videoplayback?itag=140&id=1&signature=76540213", deciphered.DownloadMetadatas[1].AudioAddress);
             Assert.All(deciphered.DownloadMetadatas, dm => Assert.Null(dm.DecryptObject));
+        }
+
+        [Fact]
+        public void VimeoReadsTheProgressiveFilesOfItsPlayerConfiguration()
+        {
+            AssertStreams(new VimeoCrawler().RetrieveVideoInfo(Web.Url("vimeo/76979871")), "Vimeo clip",
+                "http://vod.vimeo.test/360.mp4", VideoFormat.MP4, VideoQuality.VR_360P,
+                "http://vod.vimeo.test/540.mp4", VideoFormat.MP4, VideoQuality.VR_720P,
+                "http://vod.vimeo.test/1080.mp4", VideoFormat.MP4, VideoQuality.VR_1080P);
+        }
+
+        [Fact]
+        public void TwitterReadsTheVideoAddressOfItsPlayerPage()
+        {
+            var crawler = new TwitterCrawler();
+            AssertStreams(crawler.RetrieveVideoInfo(Web.Url("twitter/status/766620640133849088")), "NASA on Twitter: \"Launch!\"",
+                "http://video.twimg.test/launch.mp4", VideoFormat.MP4, VideoQuality.VR_720P);
+            AssertStreams(crawler.RetrieveVideoInfo(Web.Url("twitter/status/2")), "Live on Twitter",
+                "http://video.twimg.test/live.m3u8", VideoFormat.M3U8FORMAT, VideoQuality.SOURCE);
+        }
+
+        [Fact]
+        public void VineTakesItsStreamMeta()
+        {
+            AssertStreams(new VineCrawler().RetrieveVideoInfo(Web.Url("vine/v/iFJMqm3zdXg")), "Vine loop",
+                "http://v.cdn.vine.test/r/videos/loop.mp4?versionId=1", VideoFormat.MP4, VideoQuality.VR_720P);
+        }
+
+        [Fact]
+        public void VevoReadsTheStreamsOfItsEmbeddedData()
+        {
+            AssertStreams(new VevoCrawler().RetrieveVideoInfo(Web.Url("vevo/watch/adele/hello")), "Adele - Hello",
+                "http://vevo.test/1080.mp4", VideoFormat.MP4, VideoQuality.VR_1080P,
+                "http://vevo.test/360.mp4", VideoFormat.MP4, VideoQuality.VR_360P,
+                "http://vevo.test/master.m3u8", VideoFormat.M3U8FORMAT, VideoQuality.SOURCE);
+        }
+
+        [Fact]
+        public void TedReadsTheNativeDownloadsAndHandsLessonsToYouTube()
+        {
+            var crawler = new TedCrawler();
+            AssertStreams(crawler.RetrieveVideoInfo(Web.Url("ted/talks/schools")), "Ken Robinson: Do schools kill creativity?",
+                "http://download.ted.test/66-light.mp4", VideoFormat.MP4, VideoQuality.VR_240P,
+                "http://download.ted.test/66.mp4", VideoFormat.MP4, VideoQuality.VR_360P,
+                "http://download.ted.test/66-480p.mp4", VideoFormat.MP4, VideoQuality.VR_480P);
+
+            // The lesson's video goes to the fixed https YouTube address, which is not served here.
+            var connects = Web.Count("CONNECT www.youtube.com:443");
+            Assert.ThrowsAny<Exception>(() => crawler.RetrieveVideoInfo(Web.Url("ted/lessons/germs")));
+            Assert.Equal(connects + 1, Web.Count("CONNECT www.youtube.com:443"));
         }
     }
 }

@@ -39,9 +39,9 @@ namespace TubeSaver.Tests
             return Url(path);
         }
 
-        public static bool Received(string requestLinePart)
+        public static int Count(string requestLinePart)
         {
-            return Server.Requests.Any(r => r.RequestLine.Contains(requestLinePart));
+            return Server.Requests.Count(r => r.RequestLine.Contains(requestLinePart));
         }
 
         public static KeptRequest Last(string requestLinePart)
