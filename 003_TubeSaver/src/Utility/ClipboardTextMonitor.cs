@@ -14,8 +14,6 @@ namespace TubeSaver.Utility
         public static ClipboardTextMonitor Default { get { return _monitor; } }
 
         public event EventHandler<ClipboardTextChangedEventArgs> ClipboardContentChanged;
-        private IntPtr _hwndNextViewer;
-        private HwndSource _hwndSource;
 
         private Timer _timer;
         private string _lastRecordText;

@@ -59,19 +59,22 @@ namespace TubeSaver.Utility
             _logger.LogError(message, exception, args);
         }
         
-        public static void PrintLog(string content, ConsoleColor? color = null, bool printReleaseLog = false)
+        public static void PrintLog(string content, ConsoleColor? color = null, bool allowPrintToFile = false, bool consoleLog = true)
         {
             try
             {
                 string result = string.Format("\r\n****** Downloader Version: {0} ******\r\n{1}\r\n", System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString(), content);
-                if (color.HasValue)
+                if (consoleLog)
                 {
-                    System.Console.ForegroundColor = color.Value;
-                }
-                System.Console.WriteLine(result);
-                if (color.HasValue)
-                {
-                    System.Console.ForegroundColor = ConsoleColor.White;
+                    if (color.HasValue)
+                    {
+                        System.Console.ForegroundColor = color.Value;
+                    }
+                    System.Console.WriteLine(result);
+                    if (color.HasValue)
+                    {
+                        System.Console.ForegroundColor = ConsoleColor.White;
+                    }
                 }
                 LogError(result);
             }

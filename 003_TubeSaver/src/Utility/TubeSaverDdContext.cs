@@ -434,19 +434,21 @@ namespace TubeSaver.Utility
                         command.Prepare();
                         command.Parameters.Add(new SQLiteParameter("@HistoryId", historyId));
 
-                        var reader = command.ExecuteReader();
-                        var segments = new List<SegmentInfo>();
-                        while (reader.Read())
+                        using (var reader = command.ExecuteReader())
                         {
-                            segments.Add(new SegmentInfo()
+                            var segments = new List<SegmentInfo>();
+                            while (reader.Read())
                             {
-                                HistoryId = historyId,
-                                SegmentId = reader.GetInt32(1),
-                                BytesTransferred = reader.GetInt64(2),
-                                Type = (DownloadObjectType)Enum.Parse(typeof(DownloadObjectType), reader.GetString(4))
-                            });
+                                segments.Add(new SegmentInfo()
+                                {
+                                    HistoryId = historyId,
+                                    SegmentId = reader.GetInt32(1),
+                                    BytesTransferred = reader.GetInt64(2),
+                                    Type = (DownloadObjectType)Enum.Parse(typeof(DownloadObjectType), reader.GetString(4))
+                                });
+                            }
+                            return segments;
                         }
-                        return segments;
                     }
                 }
             }
@@ -507,61 +509,63 @@ namespace TubeSaver.Utility
                         
                         command.CommandText = sqlString;
                         command.Prepare();
-                        var reader = command.ExecuteReader();
-                        var records = new List<DownloadRecord>();
-                        // The reader walks a join with one row per segment, so each history row
-                        // repeats for every one of its segments. Id -1 is a sentinel that never
-                        // matches a real row id, so the first row always starts a new record.
-                        var record = new DownloadRecord() { Id = -1 };
-                        while (reader.Read())
+                        using (var reader = command.ExecuteReader())
                         {
-                            var id = reader.GetInt64(0);
-                            // Grouping relies on rows of one history id coming one after another.
-                            // ORDER BY Id DESC keeps them together; without that order a job could
-                            // appear as several records.
-                            if (record.Id != id)
+                            var records = new List<DownloadRecord>();
+                            // The reader walks a join with one row per segment, so each history row
+                            // repeats for every one of its segments. Id -1 is a sentinel that never
+                            // matches a real row id, so the first row always starts a new record.
+                            var record = new DownloadRecord() { Id = -1 };
+                            while (reader.Read())
                             {
-                                record = new DownloadRecord() { Id = -1 };
-                                record.Id = reader.GetInt64(0);
-                                record.Name = reader.GetString(1);
-                                record.OriginalAddress = reader.GetString(2);
-                                record.VideoAddress = reader.GetString(3);
-                                // Audio columns may be NULL for video-only jobs; "as string" turns
-                                // NULL into null where GetString would throw.
-                                record.AudioAddress = reader.GetValue(4) as string;
-                                record.VideoSavePath = reader.GetString(5);
-                                record.AudioSavePath = reader.GetValue(6) as string;
-                                record.TotalBytes = reader.GetInt64(7);
-                                // Format and quality are stored as enum names. Renaming an enum
-                                // member makes Enum.Parse throw, and the catch below then returns
-                                // an empty list for the whole query.
-                                record.Format = (VideoFormat)Enum.Parse(typeof(VideoFormat), reader.GetString(8));
-                                record.Quality = (VideoQuality)Enum.Parse(typeof(VideoQuality), reader.GetString(9));
-                                record.CreatedTime = reader.GetDateTime(10);
-                                // A NULL CompletedTime becomes null, which marks the job as
-                                // unfinished.
-                                record.CompletedTime = reader.GetValue(11) as DateTime?;
-
-                                records.Add(record);
-                            }
-
-                            // Column 13 is DownloadSegment.HistoryId. It is NULL when the LEFT
-                            // JOIN found no segment, so a job with no saved segments still gives
-                            // one record with an empty Segments list.
-                            var segmentHistoryId = reader.GetValue(13) as long?;
-
-                            if (segmentHistoryId.HasValue)
-                            {
-                                record.Segments.Add(new SegmentInfo()
+                                var id = reader.GetInt64(0);
+                                // Grouping relies on rows of one history id coming one after another.
+                                // ORDER BY Id DESC keeps them together; without that order a job could
+                                // appear as several records.
+                                if (record.Id != id)
                                 {
-                                    HistoryId = record.Id,
-                                    SegmentId = reader.GetInt64(14),
-                                    BytesTransferred = reader.GetInt64(15),
-                                    Type = (DownloadObjectType)Enum.Parse(typeof(DownloadObjectType), reader.GetString(17)),
-                                });
+                                    record = new DownloadRecord() { Id = -1 };
+                                    record.Id = reader.GetInt64(0);
+                                    record.Name = reader.GetString(1);
+                                    record.OriginalAddress = reader.GetString(2);
+                                    record.VideoAddress = reader.GetString(3);
+                                    // Audio columns may be NULL for video-only jobs; "as string" turns
+                                    // NULL into null where GetString would throw.
+                                    record.AudioAddress = reader.GetValue(4) as string;
+                                    record.VideoSavePath = reader.GetString(5);
+                                    record.AudioSavePath = reader.GetValue(6) as string;
+                                    record.TotalBytes = reader.GetInt64(7);
+                                    // Format and quality are stored as enum names. Renaming an enum
+                                    // member makes Enum.Parse throw, and the catch below then returns
+                                    // an empty list for the whole query.
+                                    record.Format = (VideoFormat)Enum.Parse(typeof(VideoFormat), reader.GetString(8));
+                                    record.Quality = (VideoQuality)Enum.Parse(typeof(VideoQuality), reader.GetString(9));
+                                    record.CreatedTime = reader.GetDateTime(10);
+                                    // A NULL CompletedTime becomes null, which marks the job as
+                                    // unfinished.
+                                    record.CompletedTime = reader.GetValue(11) as DateTime?;
+
+                                    records.Add(record);
+                                }
+
+                                // Column 13 is DownloadSegment.HistoryId. It is NULL when the LEFT
+                                // JOIN found no segment, so a job with no saved segments still gives
+                                // one record with an empty Segments list.
+                                var segmentHistoryId = reader.GetValue(13) as long?;
+
+                                if (segmentHistoryId.HasValue)
+                                {
+                                    record.Segments.Add(new SegmentInfo()
+                                    {
+                                        HistoryId = record.Id,
+                                        SegmentId = reader.GetInt64(14),
+                                        BytesTransferred = reader.GetInt64(15),
+                                        Type = (DownloadObjectType)Enum.Parse(typeof(DownloadObjectType), reader.GetString(17)),
+                                    });
+                                }
                             }
+                            return records;
                         }
-                        return records;
                     }
                 }
             }
@@ -626,29 +630,31 @@ namespace TubeSaver.Utility
                         command.Connection = conn;
                         command.CommandText = "select * from AppConfig";
                         command.Prepare();
-                        var reader = command.ExecuteReader();
-                        var config = new AppConfig();
-                        // Only the first row is read. With an empty table the defaults of a new
-                        // AppConfig are returned, and the fallback values below are not used.
-                        if (reader.Read())
+                        using (var reader = command.ExecuteReader())
                         {
-                            config.Id = reader.GetInt64(0);
-                            config.IsMonitorClipboard = reader.GetBoolean(1);
-                            config.IsAutoStartUnfinishedTasks = reader.GetBoolean(2);
-                            // A NULL save folder becomes an empty string, so callers never see
-                            // null.
-                            if (reader.IsDBNull(3))
+                            var config = new AppConfig();
+                            // Only the first row is read. With an empty table the defaults of a new
+                            // AppConfig are returned, and the fallback values below are not used.
+                            if (reader.Read())
                             {
-                                config.VideoSaveFolder = string.Empty;
-                            }
-                            else
-                            {
-                                config.VideoSaveFolder = reader.GetString(3);
-                            }
+                                config.Id = reader.GetInt64(0);
+                                config.IsMonitorClipboard = reader.GetBoolean(1);
+                                config.IsAutoStartUnfinishedTasks = reader.GetBoolean(2);
+                                // A NULL save folder becomes an empty string, so callers never see
+                                // null.
+                                if (reader.IsDBNull(3))
+                                {
+                                    config.VideoSaveFolder = string.Empty;
+                                }
+                                else
+                                {
+                                    config.VideoSaveFolder = reader.GetString(3);
+                                }
 
-                            config.ParallelDownloadCount = reader.GetInt32(4);
+                                config.ParallelDownloadCount = reader.GetInt32(4);
+                            }
+                            return config;
                         }
-                        return config;
                     }
                 }
             }
