@@ -98,18 +98,13 @@ namespace TubeSaver.Tests
             var download = Stored(TestApp.NewRecord(TestApp.NewFolder(), Unique("paused"), "files/paused.bin"));
             var id = download.Record.Id;
 
-            Web.Server.BytesPerSecond = 300 * 1024;
-            try
+            await TestApp.Slowly(async () =>
             {
                 var running = download.StartAsync();
                 await TestApp.WaitUntil(() => Db.GetDownloadSegmentInfos(id).Sum(s => s.BytesTransferred) > 0);
                 download.Pause();
                 await running;
-            }
-            finally
-            {
-                Web.Server.BytesPerSecond = 0;
-            }
+            });
             Assert.Equal(DownloadStatus.Paused, download.DownloadStatus);
             Assert.InRange(Db.GetDownloadSegmentInfos(id).Single().BytesTransferred, 1, content.Length - 1);
 
@@ -128,19 +123,14 @@ namespace TubeSaver.Tests
             TestApp.Serve("files/cancelled.bin", 2 * 1048576);
             var download = Stored(TestApp.NewRecord(TestApp.NewFolder(), Unique("cancelled"), "files/cancelled.bin"));
 
-            Web.Server.BytesPerSecond = 300 * 1024;
-            try
+            await TestApp.Slowly(async () =>
             {
                 var running = download.StartAsync();
                 await TestApp.WaitUntil(() => download.Record.Segments.Sum(s => s.BytesTransferred) > 0);
                 download.Cancel();
                 download.DeletionStatus = DeletionStatus.FlagToDeleted;
                 await running;
-            }
-            finally
-            {
-                Web.Server.BytesPerSecond = 0;
-            }
+            });
             Assert.Equal(DeletionStatus.Deleted, download.DeletionStatus);
             Db.DeleteDownloadItem(download.Record);
         }
@@ -191,8 +181,7 @@ namespace TubeSaver.Tests
             TestApp.Serve("files/deleted.bin", 2 * 1048576);
             var panel = TestApp.Panel;
 
-            Web.Server.BytesPerSecond = 300 * 1024;
-            try
+            await TestApp.Slowly(async () =>
             {
                 Messenger.Default.Send(new RetrievedVideoInfoMessage(record, new AuthenticationData()));
                 var task = panel.DownloadingTasks.Single(t => t.Record == record);
@@ -203,11 +192,7 @@ namespace TubeSaver.Tests
                 ToolBarCommands.Default.DeleteTask.Execute(null);
                 Assert.DoesNotContain(task, panel.DownloadingTasks);
                 await TestApp.WaitUntil(() => !File.Exists(record.VideoSavePath) && task.DeletionStatus == DeletionStatus.Deleted);
-            }
-            finally
-            {
-                Web.Server.BytesPerSecond = 0;
-            }
+            });
             await TestApp.WaitUntil(() => Db.GetUnfinishedItems().All(r => r.Id != record.Id));
             Assert.Empty(Db.GetDownloadSegmentInfos(record.Id));
         }

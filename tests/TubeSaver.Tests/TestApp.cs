@@ -62,6 +62,22 @@ namespace TubeSaver.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the action while the stand-in answers slowly enough to catch a transfer midway.
+        /// </summary>
+        public static async Task Slowly(Func<Task> action)
+        {
+            Web.Server.BytesPerSecond = 300 * 1024;
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Web.Server.BytesPerSecond = 0;
+            }
+        }
+
         public static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "tubesaver-" + Guid.NewGuid().ToString("N"));
