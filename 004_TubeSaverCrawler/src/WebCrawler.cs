@@ -56,8 +56,8 @@ namespace TubeSaver.Crawler
         }
 
         /// <summary>
-        /// Reads a height label such as "720p" into its quality band, the bands of BreakCrawler:
-        /// below 300 is 240p, below 400 360p, below 500 480p, below 800 720p, and 1080p above.
+        /// Reads a height label such as "720p" into its quality band: below 300 is 240p, below 400
+        /// 360p, below 500 480p, below 800 720p, and 1080p above.
         /// </summary>
         protected VideoQuality GetVideoQuality(string heightLabel)
         {
