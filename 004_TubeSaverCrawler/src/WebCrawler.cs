@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace TubeSaver.Crawler
@@ -25,7 +26,29 @@ namespace TubeSaver.Crawler
             }
 
             info.DownloadMetadatas.RemoveAll(dm => dm.Format != format || dm.Quality != quality);
+            // A crawler that hands the page on to another site gets the addresses still enciphered.
+            DecipherDownloadMetadatas(info);
             return info.DownloadMetadatas.Count == 0 ? null : info;
+        }
+
+        /// <summary>
+        /// Deciphers the video and audio address of every stream that still carries a DecryptObject
+        /// through DeciphererDownloadUrl. DownloadUrl is set before each call because one
+        /// DecryptObject serves both addresses.
+        /// </summary>
+        protected void DecipherDownloadMetadatas(VideoInfo info)
+        {
+            foreach (var metadata in info.DownloadMetadatas.Where(dm => dm.DecryptObject != null))
+            {
+                metadata.DecryptObject.DownloadUrl = metadata.VideoAddress;
+                metadata.VideoAddress = DeciphererDownloadUrl(metadata.DecryptObject);
+                if (!string.IsNullOrEmpty(metadata.AudioAddress))
+                {
+                    metadata.DecryptObject.DownloadUrl = metadata.AudioAddress;
+                    metadata.AudioAddress = DeciphererDownloadUrl(metadata.DecryptObject);
+                }
+                metadata.DecryptObject = null;
+            }
         }
 
         /// <summary>

@@ -30,5 +30,13 @@ namespace TubeSaver.Crawler
                 return new YouTubeCrawler().RetrieveVideoInfo(url);
             return null;
         }
+
+        /// <summary>
+        /// Decipherment is delegated to YouTube because 9GAG posts may resolve to YouTube links.
+        /// </summary>
+        public override string DeciphererDownloadUrl(DecryptObject decryptObject)
+        {
+            return new YouTubeCrawler().DeciphererDownloadUrl(decryptObject);
+        }
     }
 }

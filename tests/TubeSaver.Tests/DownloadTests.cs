@@ -152,6 +152,24 @@ namespace TubeSaver.Tests
         }
 
         [Fact]
+        public async Task AnExpiredAddressBehind9GagIsCrawledAgainWithTheSignatureDeciphered()
+        {
+            TestApp.Start();
+            Web.Write("9gag.com/gag/protected", Encoding.UTF8.GetBytes(
+                "<script>app.PostView({post: {\"sourceUrl\": \"" + Web.Url("youtube/cipher/watch?v=xyz") + "\"}, posts: []});</script>"));
+            var content = TestApp.Serve("yt.test/videoplayback", 300000);
+            var record = TestApp.NewRecord(TestApp.NewFolder(), Unique("protected"), "files/expired.bin");
+            record.OriginalAddress = "http://9gag.com/gag/protected";
+            var download = Stored(record);
+
+            await download.StartAsync();
+            Assert.Equal(DownloadStatus.Completed, download.DownloadStatus);
+            Assert.Equal("http://yt.test/videoplayback?itag=22&id=1&signature=HGFEACBD", record.VideoAddress);
+            Assert.True(content.SequenceEqual(File.ReadAllBytes(record.VideoSavePath)));
+            Db.DeleteDownloadItem(record);
+        }
+
+        [Fact]
         public async Task TheParallelLimitKeepsTheNextTaskWaitingUntilASlotFrees()
         {
             TestApp.Start();
@@ -171,6 +189,40 @@ namespace TubeSaver.Tests
             Assert.True(secondContent.SequenceEqual(File.ReadAllBytes(FinalPath(second))));
             Assert.True(first.CompletedTime < second.CompletedTime);
             Assert.DoesNotContain(TestApp.Panel.DownloadingTasks, t => t.Record == first || t.Record == second);
+        }
+
+        [Fact]
+        public async Task AWaitingTaskPausesWithoutHoldingASlotAndStartsLater()
+        {
+            TestApp.Start();
+            var folder = TestApp.NewFolder();
+            var first = TestApp.NewRecord(folder, Unique("running"), "files/running.bin");
+            var second = TestApp.NewRecord(folder, Unique("held"), "files/held.bin");
+            TestApp.Serve("files/running.bin", 600000);
+            var secondContent = TestApp.Serve("files/held.bin", 200000);
+            var panel = TestApp.Panel;
+            panel.RegisterCommand();
+
+            await TestApp.Slowly(async () =>
+            {
+                Messenger.Default.Send(new RetrievedVideoInfoMessage(first, new AuthenticationData()));
+                Messenger.Default.Send(new RetrievedVideoInfoMessage(second, new AuthenticationData()));
+                var waiting = panel.DownloadingTasks.Single(t => t.Record == second);
+                Assert.Equal(DownloadStatus.Waiting, waiting.DownloadStatus);
+                panel.SelectionChangedCommand.Execute(new List<DownloadObject> { waiting });
+                ToolBarCommands.Default.PauseDownloadingTask.Execute(null);
+                Assert.Equal(DownloadStatus.Paused, waiting.DownloadStatus);
+                Assert.True(ViewModelLocator.Toolbar.StartButtonIsEnable);
+                await TestApp.WaitUntil(() => File.Exists(FinalPath(first)));
+            });
+
+            // The running task finished and the paused one was left alone; Start takes the free slot.
+            var task = panel.DownloadingTasks.Single(t => t.Record == second);
+            Assert.Equal(DownloadStatus.Paused, task.DownloadStatus);
+            ToolBarCommands.Default.StartTask.Execute(null);
+            Assert.NotEqual(DownloadStatus.Waiting, task.DownloadStatus);
+            await TestApp.WaitUntil(() => File.Exists(FinalPath(second)));
+            Assert.True(secondContent.SequenceEqual(File.ReadAllBytes(FinalPath(second))));
         }
 
         [Fact]

@@ -64,6 +64,10 @@ namespace TubeSaver.Tests
             await TestApp.WaitUntil(() => TubeSaverDdContext.Default.GetAppConfig().IsAutoStartUnfinishedTasks);
             settings.IsAutoStartUnfinishedTasks = false;
             await TestApp.WaitUntil(() => !TubeSaverDdContext.Default.GetAppConfig().IsAutoStartUnfinishedTasks);
+            settings.ParallelDownloadCount = 4;
+            await TestApp.WaitUntil(() => TubeSaverDdContext.Default.GetAppConfig().ParallelDownloadCount == 4);
+            settings.ParallelDownloadCount = 1;
+            await TestApp.WaitUntil(() => TubeSaverDdContext.Default.GetAppConfig().ParallelDownloadCount == 1);
 
             settings.IsStartWithWindows = true;
             settings.IsMinimizeToSystemTray = true;

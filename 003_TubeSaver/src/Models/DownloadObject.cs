@@ -178,9 +178,9 @@ namespace TubeSaver.Models
 
         public void Pause()
         {
-            // A Pending item has no running tasks yet, so only its status changes and there is
+            // A Waiting item has no running tasks yet, so only its status changes and there is
             // nothing to cancel.
-            if (DownloadStatus == DownloadStatus.Pending)
+            if (DownloadStatus == DownloadStatus.Waiting)
             {
                 DownloadStatus = DownloadStatus.Paused;
             }
@@ -209,9 +209,9 @@ namespace TubeSaver.Models
 
         public void Cancel()
         {
-            if (DownloadStatus == DownloadStatus.Pending)
+            if (DownloadStatus == DownloadStatus.Waiting)
             {
-                // A pending item is marked Deleted at once. A running item is instead cancelled
+                // A waiting item is marked Deleted at once. A running item is instead cancelled
                 // and settles its status when its tasks finish.
                 DeletionStatus = Models.DeletionStatus.Deleted;
                 DownloadStatus = DownloadStatus.Paused;

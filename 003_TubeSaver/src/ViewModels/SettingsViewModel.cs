@@ -146,6 +146,9 @@ namespace TubeSaver.ViewModels
 
                 _parallelDownloadCount = value;
                 RaisePropertyChanged(ParallelDownloadCountPropertyName);
+
+                _appConfig.ParallelDownloadCount = _parallelDownloadCount;
+                Task.Run(() => TubeSaverDdContext.Default.UpdateAppConfig(_appConfig));
             }
         }
 
