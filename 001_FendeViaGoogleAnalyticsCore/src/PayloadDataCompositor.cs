@@ -122,8 +122,8 @@ namespace FendeVia.GoogleAnalytics.Core
                 /* Custom dimension parameters/Custom metric parameters processing here - special (self-producing and self-connecting) parameter types. */
                 if (parameterType == typeof(CustomDimensionParameters) || parameterType == typeof(CustomMetricParameters))
                 {
-                    // These types produce their own "key=value" text. It is appended as returned,
-                    // without escaping.
+                    // These types produce their own "key=value" text, values already escaped. It is
+                    // appended as returned.
                     payloadBuilder.AppendFormat("{0}&", parameterPart.ToString());
                     continue;
                 }

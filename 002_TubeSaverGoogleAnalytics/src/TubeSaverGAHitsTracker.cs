@@ -48,8 +48,8 @@ namespace TubeSaver.GoogleAnalytics
         private List<KeyValuePair<string, string>> _httpHeaders;
 
         /// <summary>
-        /// One event payload object is shared and mutated by every event send, so concurrent sends
-        /// can overwrite each other's category, action and label before a hit is built.
+        /// Holds the groups every event shares; each event send builds its own payload from them, so
+        /// concurrent sends keep their own category, action and label.
         /// </summary>
         private TubeSaverEventTrackingData _eventTrackingData;
 
@@ -191,11 +191,11 @@ namespace TubeSaver.GoogleAnalytics
 
             eventTrackingParameters.Label = description;
 
-            // Reuses the shared event payload but leaves its custom dimensions as the last event
-            // send set them.
-            _eventTrackingData.EventTrackingParameters = eventTrackingParameters;
+            // Builds its own payload from the shared groups, without custom dimensions.
+            var eventTrack = NewEventTrackingData();
+            eventTrack.EventTrackingParameters = eventTrackingParameters;
 
-            var result = await _hitsTracker.SendHit(SendMethod.Get, _eventTrackingData);
+            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
             return result;
         }
 
@@ -209,8 +209,8 @@ namespace TubeSaver.GoogleAnalytics
 
         public async Task<SendingHitResult> SendDownloadFailedHitAsync(string websiteName, string url)
         {
-            // Uses the Download category, not DownloadFailed; the URL becomes the label.
-            var eventTrack = GenerateEventTackingData(EventCategory.Download, websiteName, url);
+            // The URL becomes the label.
+            var eventTrack = GenerateEventTackingData(EventCategory.DownloadFailed, websiteName, url);
             var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
 
             return result;
@@ -284,19 +284,21 @@ namespace TubeSaver.GoogleAnalytics
                 {
                     // Opened writable although only read; a denied write access throws and falls
                     // through to the empty result.
-                    var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true);
-                    if (key == null)
+                    using (var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true))
                     {
-                        return string.Empty;
-                    }
+                        if (key == null)
+                        {
+                            return string.Empty;
+                        }
 
-                    if (key.GetValue(keyName) == null)
-                    {
-                        return string.Empty;
-                    }
+                        if (key.GetValue(keyName) == null)
+                        {
+                            return string.Empty;
+                        }
 
-                    var obj = key.GetValue(keyName);
-                    return obj == null ? string.Empty : obj.ToString();
+                        var obj = key.GetValue(keyName);
+                        return obj == null ? string.Empty : obj.ToString();
+                    }
                 }
             }
             catch (Exception)
@@ -323,7 +325,10 @@ namespace TubeSaver.GoogleAnalytics
                         key = localMachine32.CreateSubKey(@"SOFTWARE\TubeSaver");
                     }
 
-                    key.SetValue(keyName, value);
+                    using (key)
+                    {
+                        key.SetValue(keyName, value);
+                    }
                 }
             }
             catch (Exception)
@@ -338,12 +343,14 @@ namespace TubeSaver.GoogleAnalytics
                 using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
                    Microsoft.Win32.RegistryView.Default))
                 {
-                    var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true);
-                    if (key != null)
+                    using (var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true))
                     {
-                        // A missing value throws, which the catch swallows, so deleting twice has
-                        // no effect.
-                        key.DeleteValue(keyName);
+                        if (key != null)
+                        {
+                            // A missing value throws, which the catch swallows, so deleting twice
+                            // has no effect.
+                            key.DeleteValue(keyName);
+                        }
                     }
                 }
             }
@@ -406,8 +413,8 @@ namespace TubeSaver.GoogleAnalytics
         }
 
         /// <summary>
-        /// Replaces event fields and custom dimensions on the shared payload and returns that same
-        /// object, so earlier returned values change too.
+        /// Sets event fields and custom dimensions on a new payload built from the shared groups, so
+        /// earlier returned values stay as they were.
         /// </summary>
         private TubeSaverEventTrackingData GenerateEventTackingData(EventCategory category, string action, string label = null, long? value = null, IDictionary<byte, string> dimensionData = null)
         {
@@ -415,15 +422,25 @@ namespace TubeSaver.GoogleAnalytics
             eventTrackingParameters.Label = label;
             eventTrackingParameters.Value = value;
 
-            _eventTrackingData.EventTrackingParameters = eventTrackingParameters;
+            var eventTrackingData = NewEventTrackingData();
+            eventTrackingData.EventTrackingParameters = eventTrackingParameters;
 
-            // Null dimensions clear any left by a previous call so they do not leak into this hit.
+            // Null dimensions give a hit without dimension fields.
             if (dimensionData == null)
-                _eventTrackingData.CustomDimensionParameters = null;
+                eventTrackingData.CustomDimensionParameters = null;
             else
-                _eventTrackingData.CustomDimensionParameters = new CustomDimensionParameters(dimensionData);
+                eventTrackingData.CustomDimensionParameters = new CustomDimensionParameters(dimensionData);
 
-            return _eventTrackingData;
+            return eventTrackingData;
+        }
+
+        /// <summary>
+        /// A new event payload that shares the general, user, app and system groups.
+        /// </summary>
+        private TubeSaverEventTrackingData NewEventTrackingData()
+        {
+            return new TubeSaverEventTrackingData(_eventTrackingData.GeneralParameters, _eventTrackingData.UserParameters,
+                _eventTrackingData.AppTrackingParameters, _eventTrackingData.SystemInfoParameters);
         }
 
         /// <summary>

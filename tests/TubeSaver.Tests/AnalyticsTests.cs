@@ -38,8 +38,8 @@ namespace TubeSaver.Tests
             yield return new object[] { new SessionTrackingData(General, User, new SessionParameters { SessionControl = SessionState.End }),
                 Head + "pageview&cid=c1&sc=end&z=z%201" };
             yield return new object[] { new TubeSaverEventTrackingData(General, User, new AppTrackingParameters { ApplicationName = "TS" }, new SystemInfoParameters { UserLanguage = "en" },
-                    new EventTrackingParameters("Lifecycle", "Start"), new CustomDimensionParameters(new Dictionary<byte, string> { { 1, "a" }, { 2, "b" } })),
-                Head + "event&cid=c1&an=TS&ul=en&ec=Lifecycle&ea=Start&cd1=a&cd2=b&z=z%201" };
+                    new EventTrackingParameters("Lifecycle", "Start"), new CustomDimensionParameters(new Dictionary<byte, string> { { 1, "a" }, { 2, "b&c=d e" } })),
+                Head + "event&cid=c1&an=TS&ul=en&ec=Lifecycle&ea=Start&cd1=a&cd2=b%26c%3Dd%20e&z=z%201" };
             yield return new object[] { new TubeSaverExceptionTrackingData(new GeneralParameters("UA-1"), User, new AppTrackingParameters(), new SystemInfoParameters { JavaEnabled = BooleanFlag.True }),
                 Head + "exception&cid=c1&je=1&exd=Crash&exf=1" };
         }
@@ -144,6 +144,8 @@ namespace TubeSaver.Tests
             Assert.NotNull(download.Exception);
             Assert.Contains("t=event" + common, download.PayloadData);
             Assert.Contains("&ec=Download&ea=www.youtube.com", download.PayloadData);
+            var failed = await tracker.SendDownloadFailedHitAsync("www.youtube.com", "http://a/b");
+            Assert.Contains("&ec=DownloadFailed&ea=www.youtube.com&el=http%3A%2F%2Fa%2Fb", failed.PayloadData);
 
             var exception = await tracker.SendExceptionHitAsync(new string('x', 151));
             Assert.Contains("t=exception" + common, exception.PayloadData);

@@ -34,9 +34,9 @@ namespace FendeVia.GoogleAnalytics.Core.Parameters
 
             foreach (var oneData in DimensionData)
             {
-                // Each entry becomes cd plus its index, e.g. index 3 with value "x" gives
-                // "cd3=x&".
-                builder.AppendFormat("cd{0}={1}&", oneData.Key, oneData.Value);
+                // Each entry becomes cd plus its index and the escaped value, e.g. index 3 with
+                // value "x y" gives "cd3=x%20y&".
+                builder.AppendFormat("cd{0}={1}&", oneData.Key, Uri.EscapeDataString(oneData.Value ?? string.Empty));
             }
             // Drops the trailing '&' from the last entry; safe because the count is non-zero.
             builder.Remove(builder.Length - 1, 1);
