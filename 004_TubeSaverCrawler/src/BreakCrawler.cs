@@ -27,7 +27,11 @@ namespace TubeSaver.Crawler
             // Formatting a Match object inserts its matched text, which is empty if no contentID
             // was found.
             var urlBuilder = string.Format("http://www.break.com/embed/{0}/", match);
-            string htmlContent = new WebClient().DownloadString(urlBuilder);
+            string htmlContent;
+            using (var client = new WebClient())
+            {
+                htmlContent = client.DownloadString(urlBuilder);
+            }
             // The embed page is stripped of whitespace and URL-decoded before the JSON-like
             // patterns below are applied.
             htmlContent = Uri.UnescapeDataString(

@@ -91,10 +91,13 @@ namespace TubeSaver.Crawler
             reqmem.Referer = m_url;
             reqmem.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:7.0.1) Gecko/20100101 Firefox/7.0.1";
 
-            StreamReader reader = new StreamReader(reqmem.GetResponse().GetResponseStream());
-            string s = reader.ReadToEnd();
+            using (var response = reqmem.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                string s = reader.ReadToEnd();
 
-            return s;
+                return s;
+            }
         }
 
         private string Sha256Encode(string input)

@@ -24,7 +24,7 @@ namespace TubeSaver.Crawler
             {
                 // Only the first object in the videoData array is parsed.
                 var metaJson = regex.Match(html).ToString();
-                var jOBj = JObject.Parse(metaJson);
+                var jOBj = JArray.Parse("[" + metaJson + "]")[0];
                 VideoInfo info = new VideoInfo(originalAddress);
                 info.Name = title;
                 foreach (var item in new string[] { "hd_src", "sd_src" })

@@ -18,10 +18,13 @@ namespace TubeSaver.Crawler
                 Name = doc.DocumentNode.SelectSingleNode("//meta[@property='og:title']")
                                .Attributes["content"].Value
             };
-            // Pages without an og:video tag, such as image posts, throw here because the node is
-            // null.
-            var videoUrl = doc.DocumentNode.SelectSingleNode("//meta[@property='og:video']")
-                               .Attributes["content"].Value;
+            // Pages without an og:video tag, such as image posts, return null.
+            var videoNode = doc.DocumentNode.SelectSingleNode("//meta[@property='og:video']");
+            if (videoNode == null)
+            {
+                return null;
+            }
+            var videoUrl = videoNode.Attributes["content"].Value;
             var metadata = new DownloadMetadata
             {
                 VideoAddress = videoUrl,

@@ -39,9 +39,8 @@ namespace TubeSaver.Crawler
             {
                 var ifms = doc.DocumentNode.SelectNodes("//iframe");
                 string ifmSrc = string.Empty;
-                // This throws if the page has no iframes at all, because SelectNodes returns null
-                // there too.
-                foreach (var ifm in ifms)
+                // SelectNodes returns null there too when the page has no iframes at all.
+                foreach (var ifm in ifms ?? Enumerable.Empty<HtmlNode>())
                 {
                     var src = ifm.Attributes["src"].Value;
                     if (src.Contains("www.youtube.com/embed"))

@@ -34,7 +34,7 @@ namespace TubeSaver.Crawler
                     var url = doc.DocumentNode.SelectNodes("//div[@class='box02']//a[@target='_blank']")[1].Attributes["href"].Value;
                     return this.HandleYouTubeExt(url);
                 }
-                else if (site == "FC2 Video")
+                else if (site == "FC2 Video" && idSearch.Success)
                 {
                     //http://www.saymove.com/videos/section/sectionhotvideothisweek/2018149960
                     return this.HandleFC2Video(videoId);
@@ -55,7 +55,7 @@ namespace TubeSaver.Crawler
                     return this.HandleDailymotion(videoId);
                 }
             }
-            // Unrecognised sites return null.
+            // Unrecognised sites, and FC2 pages without the id, return null.
             return null;
         }
 

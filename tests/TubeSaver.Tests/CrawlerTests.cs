@@ -58,7 +58,7 @@ namespace TubeSaver.Tests
             var crawler = new InstagramCrawler();
             AssertStreams(crawler.RetrieveVideoInfo(Web.Url("instagram/video.html")), "Instagram video",
                 "http://ig.test/v.mp4", VideoFormat.MP4, VideoQuality.VR_720P);
-            Assert.Throws<NullReferenceException>(() => crawler.RetrieveVideoInfo(Web.Url("instagram/photo.html")));
+            Assert.Null(crawler.RetrieveVideoInfo(Web.Url("instagram/photo.html")));
         }
 
         [Fact]
@@ -134,6 +134,7 @@ namespace TubeSaver.Tests
             var crawler = new SaymovieCrawler();
             AssertFC2Clip(crawler.RetrieveVideoInfo(Web.Url("saymove/fc2.html")));
             Assert.Equal("Dailymotion clip", crawler.RetrieveVideoInfo(Web.Url("saymove/dailymotion.html")).Name);
+            Assert.Null(crawler.RetrieveVideoInfo(Web.Url("saymove/fc2-noid.html")));
         }
 
         [Fact]
