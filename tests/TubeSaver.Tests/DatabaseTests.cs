@@ -26,6 +26,9 @@ namespace TubeSaver.Tests
             var id = Db.AddNewDownloadItem(record);
             Assert.Equal(id, record.Id);
             Assert.True(id > 0);
+            // Another job of the same name keeps its own addresses and stays unfinished.
+            var twin = TestApp.NewRecord("/tmp", record.Name, "db/twin.webm");
+            Db.AddNewDownloadItem(twin);
 
             record.TotalBytes = 1234;
             record.VideoAddress = "http://new.test/v.webm";
@@ -59,6 +62,8 @@ namespace TubeSaver.Tests
             Assert.Equal(record.CompletedTime.Value, completed.CompletedTime.Value, TimeSpan.FromSeconds(1));
             Assert.Empty(completed.Segments);
             Assert.DoesNotContain(Db.GetUnfinishedItems(), r => r.Id == id);
+            Assert.Equal(twin.VideoAddress, Db.GetUnfinishedItems().Single(r => r.Id == twin.Id).VideoAddress);
+            Db.DeleteDownloadItem(twin);
 
             Assert.True(Db.DeleteDownloadItem(record));
             Assert.DoesNotContain(Db.GetCompletedItems(), r => r.Id == id);

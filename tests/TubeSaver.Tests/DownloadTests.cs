@@ -42,15 +42,21 @@ namespace TubeSaver.Tests
             var content = TestApp.Serve("ig.test/job.mp4", 300000);
             Web.Write("www.instagram.com/p/job/index.html", Encoding.UTF8.GetBytes(
                 "<html><head><meta property=\"og:title\" content=\"Main job/clip\"><meta property=\"og:video\" content=\"http://ig.test/job.mp4\"></head></html>"));
+            Web.Write("www.facebook.com/v/other/index.html", Encoding.UTF8.GetBytes(
+                "<html><head><title id=\"pageTitle\">Other</title></head><body><script>v({videoData: [{hd_src: \"http://fb.test/o.mp4\", sd_src: \"http://fb.test/o2.mp4\"}], minQuality: 1});</script></body></html>"));
             var folder = TestApp.NewFolder();
 
             var dialog = ViewModelLocator.NewTask;
             Assert.Same(dialog, ViewModelLocator.NewTask);
             await TestApp.WaitUntil(() => dialog.SaveDirectory != string.Empty);
             dialog.SaveDirectory = folder;
+            // Another address in the same dialog replaces the formats and qualities of the first one.
+            dialog.SourceURL = "http://www.facebook.com/v/other/";
+            await TestApp.WaitUntil(() => dialog.Name == "Other" && !dialog.IsAnalyzingSourceURL);
+            Assert.Equal(2, dialog.SupportedQualities.Count);
             dialog.SourceURL = "http://www.instagram.com/p/job/";
-            await TestApp.WaitUntil(() => dialog.RetrieveVideoSuccessful && !dialog.IsAnalyzingSourceURL);
-            Assert.Equal("Main job_clip", dialog.Name);
+            await TestApp.WaitUntil(() => dialog.Name == "Main job_clip" && !dialog.IsAnalyzingSourceURL);
+            Assert.Equal(Crawler.VideoFormat.MP4, dialog.SourceFormats.Single());
             Assert.Equal(Crawler.VideoQuality.VR_720P, dialog.SupportedQualities.Single());
             dialog.AddToDownloadListCommand.Execute(null);
             Assert.NotSame(dialog, ViewModelLocator.NewTask);
@@ -95,7 +101,8 @@ namespace TubeSaver.Tests
         {
             TestApp.Start();
             var content = TestApp.Serve("files/paused.bin", 2 * 1048576);
-            var download = Stored(TestApp.NewRecord(TestApp.NewFolder(), Unique("paused"), "files/paused.bin"));
+            var audio = TestApp.Serve("files/paused-audio.bin", 1536 * 1024);
+            var download = Stored(TestApp.NewRecord(TestApp.NewFolder(), Unique("paused"), "files/paused.bin", "files/paused-audio.bin"));
             var id = download.Record.Id;
 
             await TestApp.Slowly(async () =>
@@ -106,13 +113,15 @@ namespace TubeSaver.Tests
                 await running;
             });
             Assert.Equal(DownloadStatus.Paused, download.DownloadStatus);
-            Assert.InRange(Db.GetDownloadSegmentInfos(id).Single().BytesTransferred, 1, content.Length - 1);
+            Assert.InRange(Db.GetDownloadSegmentInfos(id).Single(s => s.Type == DownloadObjectType.Video).BytesTransferred, 1, content.Length - 1);
 
             await download.ResumeAsync();
             Assert.Equal(DownloadStatus.Completed, download.DownloadStatus);
             Assert.True(content.SequenceEqual(File.ReadAllBytes(download.Record.VideoSavePath)));
-            // Going on from the stored count adds only what was missing.
-            Assert.Equal(content.Length, download.Record.Segments.Single().BytesTransferred);
+            Assert.True(audio.SequenceEqual(File.ReadAllBytes(download.Record.AudioSavePath)));
+            // Going on from the stored count adds only what was missing, and the record counts both tracks.
+            Assert.Equal(content.Length, download.Record.Segments.Single(s => s.Type == DownloadObjectType.Video).BytesTransferred);
+            Assert.Equal(audio.Length, download.Record.Segments.Single(s => s.Type == DownloadObjectType.Audio).BytesTransferred);
             Db.DeleteDownloadItem(download.Record);
         }
 
@@ -189,6 +198,24 @@ namespace TubeSaver.Tests
             Assert.True(secondContent.SequenceEqual(File.ReadAllBytes(FinalPath(second))));
             Assert.True(first.CompletedTime < second.CompletedTime);
             Assert.DoesNotContain(TestApp.Panel.DownloadingTasks, t => t.Record == first || t.Record == second);
+        }
+
+        [Fact]
+        public async Task AVideoThatCannotTakeItsFinalNameKeepsItsTemporaryOneAndTheQueueGoesOn()
+        {
+            TestApp.Start();
+            var folder = TestApp.NewFolder();
+            var blocked = TestApp.NewRecord(folder, Unique("blocked"), "files/blocked.bin");
+            var next = TestApp.NewRecord(folder, Unique("next"), "files/next.bin");
+            var blockedContent = TestApp.Serve("files/blocked.bin", 100000);
+            TestApp.Serve("files/next.bin", 100001);
+            // A folder with the video's final name stands in the way of the rename.
+            Directory.CreateDirectory(FinalPath(blocked));
+
+            Messenger.Default.Send(new RetrievedVideoInfoMessage(blocked, new AuthenticationData()));
+            Messenger.Default.Send(new RetrievedVideoInfoMessage(next, new AuthenticationData()));
+            await TestApp.WaitUntil(() => File.Exists(FinalPath(next)));
+            Assert.True(blockedContent.SequenceEqual(File.ReadAllBytes(blocked.VideoSavePath)));
         }
 
         [Fact]

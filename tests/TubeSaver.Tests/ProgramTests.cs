@@ -41,10 +41,20 @@ namespace TubeSaver.Tests
                 Assert.False(main.IsShowModelWidnow);
                 Assert.Equal(asked, Web.Count("upgrade/version"));
 
+                // Offered over another dialog, the upgrade is shown on top; closing it shows the other again.
+                var tips = ViewModelLocator.UpgradeTips;
+                main.ShowModalWindow(tips);
                 settings.CheckUpdateTime = DateTime.Now.AddMinutes(-1);
                 await main.CheckUpgrade(true);
-                Assert.True(main.IsShowModelWidnow);
+                Assert.Same(upgrade, main.ModelWindowVM);
                 main.CloseModalWindow(upgrade);
+                Assert.Same(tips, main.ModelWindowVM);
+                main.CloseModalWindow(tips);
+
+                // An automatic check that finds no newer version shows nothing.
+                Web.Write("upgrade/version", Encoding.UTF8.GetBytes("{\"version\":\"0.0.0.1\",\"download_url\":\"http://installer.test/old.exe\",\"memo\":\"Old\"}"));
+                await main.CheckUpgrade(true);
+                Assert.False(main.IsShowModelWidnow);
             }
             finally
             {

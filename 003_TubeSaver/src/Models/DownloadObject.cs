@@ -557,12 +557,13 @@ namespace TubeSaver.Models
                     long newBytesTransferred = BytesTransferred - _lastBytesTransferred;
                     _recentSpeedQueue.Enqueue(newBytesTransferred);
                     // The speed is the average byte delta over the last three ticks at most, which
-                    // smooths out single spikes. The unit is bytes per 1.5 s tick.
+                    // smooths out single spikes. The unit is bytes per 1.5 s tick, so the remaining
+                    // ticks are turned into seconds.
                     DownloadSpeed = (long)_recentSpeedQueue.Sum() / _recentSpeedQueue.Count;
                     long remainingBytes = TotalBytes - BytesTransferred;
                     if (DownloadSpeed != 0)
                     {
-                        RemainingTime = TimeSpan.FromSeconds(remainingBytes / DownloadSpeed);
+                        RemainingTime = TimeSpan.FromSeconds(remainingBytes * 1.5 / DownloadSpeed);
                     }
                     else
                     {
@@ -698,12 +699,17 @@ namespace TubeSaver.Models
         private async Task CreateResumeDownloadQueue(long totalBytes, string downloadAddress, string savePath, DownloadObjectType type)
         {
             List<SegmentInfo> downloadSegments = null;
-            await Task.Run(() =>
+            // The first queue of a resume, audio when there is one, replaces Record.Segments with
+            // what is stored in the database; the video queue after it takes its segments from the
+            // same list, so the timer counts and saves both. Any in-memory segment progress that
+            // was never persisted is dropped here.
+            if (type == DownloadObjectType.Audio || string.IsNullOrEmpty(Record.AudioAddress))
             {
-                // This replaces Record.Segments with what is stored in the database. Any in-memory
-                // segment progress that was never persisted is dropped here.
-                return Record.Segments = TubeSaverDdContext.Default.GetDownloadSegmentInfos(Record.Id);
-            });
+                await Task.Run(() =>
+                {
+                    return Record.Segments = TubeSaverDdContext.Default.GetDownloadSegmentInfos(Record.Id);
+                });
+            }
             if (Record.Segments.Count == 0)
             {
                 // This exception is caught by ResumeDownloadAsync, which marks the download

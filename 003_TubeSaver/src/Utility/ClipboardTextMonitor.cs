@@ -17,6 +17,7 @@ namespace TubeSaver.Utility
 
         private Timer _timer;
         private string _lastRecordText;
+        private readonly object _lastRecordTextLock = new object();
 
         private void OnClipboardContentChanged(ClipboardTextChangedEventArgs args)
         {
@@ -47,21 +48,23 @@ namespace TubeSaver.Utility
         {
             try
             {
-                if (!Clipboard.ContainsText())
-                    return;
-
-                // The text is read on the UI dispatcher. Invoke waits for it, so a busy UI thread
+                // The clipboard needs the UI thread's single-threaded apartment, so the text is
+                // checked and read on the UI dispatcher. Invoke waits for it, so a busy UI thread
                 // delays this tick.
                 var clipboardContent = Application.Current.Dispatcher.Invoke(() =>
                 {
-                    return Clipboard.GetText();
+                    return Clipboard.ContainsText() ? Clipboard.GetText() : null;
                 });
 
-                // The same text is reported only once, and empty text is never reported.
-                if (clipboardContent == _lastRecordText || string.IsNullOrEmpty(clipboardContent))
-                    return;
+                // The same text is reported only once, also when ticks overlap, and empty text is
+                // never reported.
+                lock (_lastRecordTextLock)
+                {
+                    if (clipboardContent == _lastRecordText || string.IsNullOrEmpty(clipboardContent))
+                        return;
 
-                _lastRecordText = clipboardContent;
+                    _lastRecordText = clipboardContent;
+                }
 
                 var clipboardArgs = new ClipboardTextChangedEventArgs(_lastRecordText);
                 // The event is raised on the timer thread, so handlers that touch the UI must

@@ -14,10 +14,9 @@ namespace TubeSaver.Utility
         public static readonly string LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Tube Saver\TubeSaverLog.txt");
         public static readonly string DefaultVideoSavePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "Tube Saver");        
         /// <summary>
-        /// Based on the working directory at first use, which is not necessarily the folder the
-        /// program runs from.
+        /// The updater lies beside the program, whatever the working directory.
         /// </summary>
-        public static readonly string UpdateManagerPath = Path.Combine(Environment.CurrentDirectory, "TubeSaverUpdater.exe");
+        public static readonly string UpdateManagerPath = Path.Combine(Path.GetDirectoryName(typeof(ConstantResource).Assembly.Location), "TubeSaverUpdater.exe");
         public static readonly int MaxTryDownloadCount = 3;
 
         public static readonly string CheckUpgradeAddress = "https://api.tools.example/version/v1.0/windows/00000000-0000-0000-0000-000000000000";

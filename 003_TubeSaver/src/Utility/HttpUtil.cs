@@ -48,7 +48,7 @@ namespace TubeSaver.Utility
                 {
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
 
-                    var responseString = await client.PostAsync(url, content).Result.Content.ReadAsStringAsync();
+                    var responseString = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
 
                     return responseString;
                 }
@@ -84,8 +84,9 @@ namespace TubeSaver.Utility
                     }
 
                     // The file stays open until the response has been read, because the content
-                    // streams from it while the request is sent.
-                    using (var fs = new FileStream(filePath, FileMode.Open))
+                    // streams from it while the request is sent. It is only read, and others may
+                    // keep it open meanwhile.
+                    using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         var fileContent = new StreamContent(fs);
                         fileContent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");

@@ -106,24 +106,22 @@ namespace TubeSaver.Utility
                     var tran = conn.BeginTransaction();
                     try
                     {
-                        // Rows are matched by Name, not Id. If several jobs share a name, all of
-                        // them change and the result is not 1, so the method returns false even
-                        // though the update was committed.
+                        // Rows are matched by Id, so jobs that share a name keep their own values.
                         command.CommandText = "update DownloadHistory set " +
-                            "TotalBytes=@TotalBytes, VideoAddress=@VideoAddress, AudioAddress=@AudioAddress where Name=@Name";
+                            "TotalBytes=@TotalBytes, VideoAddress=@VideoAddress, AudioAddress=@AudioAddress where Id=@Id";
                         command.Prepare();
                         command.Parameters.AddRange(new[] 
                         {
                             new SQLiteParameter("@VideoAddress", item.VideoAddress), 
                             new SQLiteParameter("@AudioAddress", item.AudioAddress), 
                             new SQLiteParameter("@TotalBytes", item.TotalBytes),
-                            new SQLiteParameter("@Name", item.Name)});
+                            new SQLiteParameter("@Id", item.Id)});
 
                         var result = command.ExecuteNonQuery();
                         tran.Commit();
 
                         // True only when exactly one row changed. Zero rows, meaning no job with
-                        // that name, also gives false.
+                        // that Id, gives false.
                         return (result == 1);
                     }
                     catch (Exception ex)
@@ -147,14 +145,14 @@ namespace TubeSaver.Utility
                     var tran = conn.BeginTransaction();
                     try
                     {
-                        // Matched by Name, like the info update. Several rows with the same name
-                        // give false after the change has already been committed.
-                        command.CommandText = "update DownloadHistory set CompletedTime=@CompletedTime where Name=@Name";
+                        // Matched by Id, like the info update, so another job with the same name
+                        // stays unfinished.
+                        command.CommandText = "update DownloadHistory set CompletedTime=@CompletedTime where Id=@Id";
                         command.Prepare();
                         command.Parameters.AddRange(new[] 
                         {
                             new SQLiteParameter("@CompletedTime", item.CompletedTime),
-                            new SQLiteParameter("@Name", item.Name)});
+                            new SQLiteParameter("@Id", item.Id)});
 
                         var result = command.ExecuteNonQuery();
                         tran.Commit();

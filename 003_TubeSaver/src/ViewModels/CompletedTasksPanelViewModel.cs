@@ -88,7 +88,7 @@ namespace TubeSaver.ViewModels
         /// </summary>
         protected override void OpenSavedFolder()
         {
-            foreach (var folder in _selectedTasks.GroupBy(record => Path.GetDirectoryName(record.VideoSavePath.Replace(".us", ""))))
+            foreach (var folder in _selectedTasks.GroupBy(record => Path.GetDirectoryName(Path.ChangeExtension(record.VideoSavePath, null))))
             {
                 UtilityHelper.OpenFolder(folder.Key);
             }

@@ -266,9 +266,8 @@ namespace TubeSaver.ViewModels
                         {
                             // The downloaded file carries a ".us" suffix while it is temporary,
                             // and the final path drops it. For example "clip.mp4.us" becomes
-                            // "clip.mp4". Replace strips every occurrence of ".us" in the path,
-                            // not only the one at the end.
-                            realVideoPath = downloadObject.Record.VideoSavePath.Replace(".us", "");
+                            // "clip.mp4"; a ".us" elsewhere in the path stays.
+                            realVideoPath = Path.ChangeExtension(downloadObject.Record.VideoSavePath, null);
                             await Task.Run(() =>
                             {
                                 UtilityHelper.MergeVideoAndAudio(downloadObject.Record.VideoSavePath,
@@ -277,12 +276,13 @@ namespace TubeSaver.ViewModels
                             });
 
                             var isMerged = false;
+                            var checkCount = 0;
                             // The merge is treated as done only once the output file exists,
                             // checked once a second. The temp video and audio files are deleted
                             // only at that point, so a merge still in progress never loses its
-                            // inputs. The loop has no time limit and keeps waiting while the
-                            // output is absent.
-                            while (!isMerged)
+                            // inputs. After ten checks without the output the merge counts as
+                            // failed, the temp files stay and the next task goes on.
+                            while (!isMerged && checkCount++ < 10)
                             {
                                 await Task.Delay(1000);
                                 if (File.Exists(realVideoPath))
@@ -296,7 +296,7 @@ namespace TubeSaver.ViewModels
                         else
                         //非合并任务直接改名
                         {
-                            realVideoPath = downloadObject.Record.VideoSavePath.Replace(".us", "");
+                            realVideoPath = Path.ChangeExtension(downloadObject.Record.VideoSavePath, null);
                             await Task.Run(() =>
                             {
                                 try
@@ -304,7 +304,8 @@ namespace TubeSaver.ViewModels
                                     // Delete any existing file at the target path first, because
                                     // File.Move throws when the destination already exists. A
                                     // failed delete is ignored here, so the move then decides the
-                                    // outcome.
+                                    // outcome; a failed move leaves the video under its temporary
+                                    // name.
                                     if (File.Exists(realVideoPath))
                                     {
                                         File.Delete(realVideoPath);
@@ -314,7 +315,14 @@ namespace TubeSaver.ViewModels
                                 {
                                     // ignored
                                 }
-                                File.Move(downloadObject.Record.VideoSavePath, realVideoPath);
+                                try
+                                {
+                                    File.Move(downloadObject.Record.VideoSavePath, realVideoPath);
+                                }
+                                catch (Exception ex)
+                                {
+                                    LogHelper.PrintLog($"Rename \"{downloadObject.Record.VideoSavePath}\" failed, exception: \r\n{ex.ToString()}");
+                                }
                             });
                         }
                     }
@@ -541,7 +549,7 @@ namespace TubeSaver.ViewModels
             {
                 return;
             }
-            var content = e.Content;
+            var content = e.Content ?? string.Empty;
             if(!string.IsNullOrEmpty(content))
             {
                 content = content.Trim();

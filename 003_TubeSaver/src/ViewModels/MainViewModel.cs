@@ -254,14 +254,16 @@ namespace TubeSaver.ViewModels
                 // The reply must contain "version", "download_url" and "memo"; a missing key
                 // throws here or below and is treated as a failed check.
                 Version newVersion = new Version(json["version"].ToString());
-                // A manual check with no newer version shows the up-to-date tip. An automatic
-                // check does not return here, so it reaches the upgrade dialog even when the
-                // versions are equal.
-                if (currentVersion >= newVersion && !isAutoCheck)
+                // Without a newer version a manual check shows the up-to-date tip, and an automatic
+                // check ends quietly.
+                if (currentVersion >= newVersion)
                 {
-                    var viewModel = ViewModelLocator.UpgradeTips;
-                    viewModel.ResultTips = UtilityHelper.FindStringResource("UpToDateTip");
-                    ShowModalWindow(viewModel);
+                    if (!isAutoCheck)
+                    {
+                        var viewModel = ViewModelLocator.UpgradeTips;
+                        viewModel.ResultTips = UtilityHelper.FindStringResource("UpToDateTip");
+                        ShowModalWindow(viewModel);
+                    }
                     return;
                 }
 
@@ -290,13 +292,10 @@ namespace TubeSaver.ViewModels
 
         public void ShowModalWindow(TSBaseViewModel viewModel)
         {
-            // Only the first dialog is shown straight away; later ones are queued on the stack and
-            // take over as those above them close.
-            if (_modalWndRepository.Count == 0)
-            {
-                ModelWindowVM = viewModel;
-                IsShowModelWidnow = true;
-            }
+            // The new dialog goes on top of the stack and is shown at once; the ones beneath take
+            // over again as those above them close.
+            ModelWindowVM = viewModel;
+            IsShowModelWidnow = true;
             _modalWndRepository.Push(viewModel);
         }
 

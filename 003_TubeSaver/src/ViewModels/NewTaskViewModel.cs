@@ -331,8 +331,11 @@ namespace TubeSaver.ViewModels
                 return;
             }
             this.Name = _videoInfo.Name;
-            // One entry is added for each distinct format. The list is not cleared first, so a
-            // repeat lookup on this instance appends formats again.
+            // One entry is added for each distinct format. A repeat lookup on this instance starts
+            // from the placeholder format and an empty list, so the selection below always rebuilds
+            // the quality list from this video.
+            this.SelectedSourceFormat = VideoFormat.M3U8FORMAT_VIDEO_ONLY;
+            this.SourceFormats.Clear();
             _videoInfo.DownloadMetadatas.GroupBy(dm => dm.Format)
                 .ToList()
                 .ForEach(group=>
@@ -365,7 +368,7 @@ namespace TubeSaver.ViewModels
             {
                 LogHelper.PrintLog(string.Format("StartDownloadVideo create save directory failed, Exception:\r\n {0}",
                     ex.ToString()));
-                UtilityHelper.FindStringResource("CreateFolderFailedTip");
+                MessengerInstance.Send(new PopupTipMessage(UtilityHelper.FindStringResource("CreateFolderFailedTip")));
                 return;
             }
 
@@ -406,13 +409,13 @@ namespace TubeSaver.ViewModels
             var tasks = ViewModelLocator.DownloadingTasksPanel.DownloadingTasks;
             var files = Directory.GetFiles(this.SaveDirectory, "*.*", SearchOption.TopDirectoryOnly)
                 .Select(dv => Path.GetFileName(dv));
-            // The second loop does not go back to the files on disk, so a name picked to avoid a
-            // queued task may still match an existing file.
+            // The second loop also checks the files on disk, so a name picked to avoid a queued
+            // task never matches an existing file.
             while (files.Any(fn => (fn == tempName)))
             {
                 tempName = string.Format("{0}({1}){2}", Name, counter++, fileExtension);
             }
-            while (tasks.Any(dv => (dv.Name == tempName)))
+            while (tasks.Any(dv => (dv.Name == tempName)) || files.Any(fn => (fn == tempName)))
             {
                 tempName = string.Format("{0}({1}){2}", Name, counter++, fileExtension);
             }
