@@ -112,7 +112,8 @@ namespace TubeSaverUpdater
                         StartInfo = new ProcessStartInfo
                         {
                             CreateNoWindow = true,
-                            UseShellExecute = false,
+                            // The runas verb, which asks for elevation, needs the shell.
+                            UseShellExecute = true,
                             Verb = "runas",
                             WindowStyle = ProcessWindowStyle.Minimized,
                             FileName = UpdateInstallerFilePath,
@@ -124,7 +125,8 @@ namespace TubeSaverUpdater
                 }
                 catch
                 {
-                    /* Swallow exception */
+                    /* Handed on, so that UpdateCoreAsync tells the user the update failed. */
+                    throw;
                 }
             });
         }
