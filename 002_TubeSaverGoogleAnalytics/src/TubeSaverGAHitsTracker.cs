@@ -425,10 +425,8 @@ namespace TubeSaver.GoogleAnalytics
             var eventTrackingData = NewEventTrackingData();
             eventTrackingData.EventTrackingParameters = eventTrackingParameters;
 
-            // Null dimensions give a hit without dimension fields.
-            if (dimensionData == null)
-                eventTrackingData.CustomDimensionParameters = null;
-            else
+            // Without dimensions the new payload keeps none, so the hit has no dimension fields.
+            if (dimensionData != null)
                 eventTrackingData.CustomDimensionParameters = new CustomDimensionParameters(dimensionData);
 
             return eventTrackingData;
