@@ -108,7 +108,7 @@ namespace TubeSaver.Tests
             await TestApp.Slowly(async () =>
             {
                 var running = download.StartAsync();
-                await TestApp.WaitUntil(() => Db.GetDownloadSegmentInfos(id).Sum(s => s.BytesTransferred) > 0);
+                await TestApp.WaitUntil(() => Db.GetDownloadSegmentInfos(id).Any(s => s.Type == DownloadObjectType.Video && s.BytesTransferred > 0));
                 download.Pause();
                 await running;
             });
