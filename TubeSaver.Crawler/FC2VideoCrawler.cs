@@ -23,28 +23,28 @@ namespace TubeSaver.Crawler
 
         public override VideoInfo RetrieveVideoInfo(string originalAddress, bool decryptSignature = false)
         {
-            HttpWebRequest reqmem;
-            reqmem = (HttpWebRequest)System.Net.WebRequest.Create(originalAddress);
-            reqmem.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:10.0.2) Gecko/20100101 Firefox/10.0.2";
-            reqmem.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
-            reqmem.Headers[HttpRequestHeader.AcceptEncoding] = "gzip, deflate";
-            reqmem.CookieContainer = new CookieContainer();
+            HttpWebRequest request;
+            request = (HttpWebRequest)System.Net.WebRequest.Create(originalAddress);
+            request.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:10.0.2) Gecko/20100101 Firefox/10.0.2";
+            request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
+            request.Headers[HttpRequestHeader.AcceptEncoding] = "gzip, deflate";
+            request.CookieContainer = new CookieContainer();
             // The first request only collects session cookies, which the download request must
             // send back.
-            HttpWebResponse Response1 = (HttpWebResponse)reqmem.GetResponse();
+            HttpWebResponse cookieResponse = (HttpWebResponse)request.GetResponse();
             CookieContainer cc = new CookieContainer();
-            cc.Add(Response1.Cookies);
-            Response1.Close();
+            cc.Add(cookieResponse.Cookies);
+            cookieResponse.Close();
 
             // The content id is the alphanumeric run after "content/". For example,
             // ".../content/20160608FibFJwwv" gives "20160608FibFJwwv".
             string vid = Regex.Match(originalAddress, @"content/([0-9a-zA-Z]+)").Groups[1].ToString();
             // The check value is the lowercase hex SHA-256 of the id followed by a fixed salt.
-            string s2 = Sha256Encode(vid + "FC2_API_SALT_PLACEHOLDER");
-            var cmd = "http://himado.in/fc2/api/fc2flvPath.php?up_id=" + vid + "&ck=" + s2;
+            string checkValue = Sha256Encode(vid + "FC2_API_SALT_PLACEHOLDER");
+            var apiUrl = "http://himado.in/fc2/api/fc2flvPath.php?up_id=" + vid + "&ck=" + checkValue;
             // The API answers with XML, and the text inside <url> is the stream address. An empty
             // result means the lookup failed.
-            var vurl = Regex.Match(GetRequest(cmd, originalAddress), "<url>(.+)</url>", RegexOptions.Singleline).Groups[1].ToString();
+            var vurl = Regex.Match(GetRequest(apiUrl, originalAddress), "<url>(.+)</url>", RegexOptions.Singleline).Groups[1].ToString();
 
             if (string.IsNullOrEmpty(vurl))
             {
@@ -85,13 +85,13 @@ namespace TubeSaver.Crawler
         /// <summary>
         /// Sends the request with the video page as Referer, which the API call relies on.
         /// </summary>
-        private string GetRequest(string url, string m_url)
+        private string GetRequest(string url, string referer)
         {
-            HttpWebRequest reqmem = (HttpWebRequest)System.Net.WebRequest.Create(url);
-            reqmem.Referer = m_url;
-            reqmem.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:7.0.1) Gecko/20100101 Firefox/7.0.1";
+            HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url);
+            request.Referer = referer;
+            request.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:7.0.1) Gecko/20100101 Firefox/7.0.1";
 
-            using (var response = reqmem.GetResponse())
+            using (var response = request.GetResponse())
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
                 string s = reader.ReadToEnd();

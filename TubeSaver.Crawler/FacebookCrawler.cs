@@ -24,12 +24,12 @@ namespace TubeSaver.Crawler
             {
                 // Only the first object in the videoData array is parsed.
                 var metaJson = regex.Match(html).ToString();
-                var jOBj = JArray.Parse("[" + metaJson + "]")[0];
+                var jObj = JArray.Parse("[" + metaJson + "]")[0];
                 VideoInfo info = new VideoInfo(originalAddress);
                 info.Name = title;
                 foreach (var item in new string[] { "hd_src", "sd_src" })
                 {
-                    var qVal = jOBj[item];
+                    var qVal = jObj[item];
                     if (qVal != null)
                     {
                         // Empty sources are skipped, so a video without HD yields only the 480p

@@ -12,14 +12,14 @@ namespace TubeSaver.Crawler
     {
         public override VideoInfo RetrieveVideoInfo(string originalAddress, bool decryptSignature = false)
         {
-            HtmlWeb web1 = new HtmlWeb();
-            var doc = web1.Load(originalAddress);
-            var html1 = doc.DocumentNode.InnerHtml;
+            HtmlWeb web = new HtmlWeb();
+            var doc = web.Load(originalAddress);
+            var html = doc.DocumentNode.InnerHtml;
             //http://www.saymove.com/videos/section/sectionsitepopularvideo/1251143424
             //http://www.saymove.com/videos/section/sitesearch/852320267?movieid=2443763
             //http://www.saymove.com/videos/section/sectionsitepopularvideo/722968042
-            var idSearch = Regex.Match(html1, @"&video_id=(.+?)&", RegexOptions.Singleline);
-            var siteSearch = Regex.Match(html1, @"&site=(.+?)&", RegexOptions.Singleline);
+            var idSearch = Regex.Match(html, @"&video_id=(.+?)&", RegexOptions.Singleline);
+            var siteSearch = Regex.Match(html, @"&site=(.+?)&", RegexOptions.Singleline);
 
             var videoId = idSearch.Groups[1].Value;
             var site = siteSearch.Groups[1].Value;

@@ -15,8 +15,8 @@ namespace TubeSaver.Crawler
 
         public override VideoInfo RetrieveVideoInfo(string originalAddress, bool decryptSignature = false)
         {
-            HtmlWeb web1 = new HtmlWeb();
-            var doc = web1.Load(originalAddress);
+            HtmlWeb web = new HtmlWeb();
+            var doc = web.Load(originalAddress);
             var html = doc.DocumentNode.InnerHtml;
             VideoInfo info = new VideoInfo(originalAddress);
             info.Name = doc.DocumentNode.SelectSingleNode("//meta[@property='og:title']")

@@ -279,12 +279,12 @@ namespace TubeSaver.GoogleAnalytics
         {
             try
             {
-                using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
+                using (var currentUser = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
                    Microsoft.Win32.RegistryView.Default))
                 {
                     // Opened writable although only read; a denied write access throws and falls
                     // through to the empty result.
-                    using (var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true))
+                    using (var key = currentUser.OpenSubKey(@"SOFTWARE\TubeSaver", true))
                     {
                         if (key == null)
                         {
@@ -316,13 +316,13 @@ namespace TubeSaver.GoogleAnalytics
         {
             try
             {
-                using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
+                using (var currentUser = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
                    Microsoft.Win32.RegistryView.Default))
                 {
-                    var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true);
+                    var key = currentUser.OpenSubKey(@"SOFTWARE\TubeSaver", true);
                     if (key == null)
                     {
-                        key = localMachine32.CreateSubKey(@"SOFTWARE\TubeSaver");
+                        key = currentUser.CreateSubKey(@"SOFTWARE\TubeSaver");
                     }
 
                     using (key)
@@ -340,10 +340,10 @@ namespace TubeSaver.GoogleAnalytics
         {
             try
             {
-                using (var localMachine32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
+                using (var currentUser = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser,
                    Microsoft.Win32.RegistryView.Default))
                 {
-                    using (var key = localMachine32.OpenSubKey(@"SOFTWARE\TubeSaver", true))
+                    using (var key = currentUser.OpenSubKey(@"SOFTWARE\TubeSaver", true))
                     {
                         if (key != null)
                         {

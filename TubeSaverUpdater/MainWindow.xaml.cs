@@ -74,10 +74,10 @@ namespace TubeSaverUpdater
                 using (var httpClient = new HttpClient(progressHandler))
                 {
                     var request = new HttpRequestMessage(HttpMethod.Get, App.InstallerUrl);
-                    var despone = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
-                    despone.EnsureSuccessStatusCode();
+                    var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
+                    response.EnsureSuccessStatusCode();
 
-                    using (var contentStream = await despone.Content.ReadAsStreamAsync())
+                    using (var contentStream = await response.Content.ReadAsStreamAsync())
                     {
                         contentStream.ReadTimeout = 60000;
 

@@ -259,18 +259,18 @@ namespace TubeSaver.Models
                 // serves both the video and the audio address.
                 if (Record.DecryptObject != null)
                 {
-                    IWebCrawler Crawler = CrawlerFactory.CreateWebCrawler(Record.OriginalAddress);
+                    IWebCrawler crawler = CrawlerFactory.CreateWebCrawler(Record.OriginalAddress);
                     Record.DecryptObject.DownloadUrl = Record.VideoAddress;
                     Record.VideoAddress = await Task.Run(() =>
                     {
-                        return Crawler.DeciphererDownloadUrl(Record.DecryptObject);
+                        return crawler.DeciphererDownloadUrl(Record.DecryptObject);
                     });
                     if (!string.IsNullOrEmpty(Record.AudioAddress))
                     {
                         Record.DecryptObject.DownloadUrl = Record.AudioAddress;
                         Record.AudioAddress = await Task.Run(() =>
                         {
-                            return Crawler.DeciphererDownloadUrl(Record.DecryptObject);
+                            return crawler.DeciphererDownloadUrl(Record.DecryptObject);
                         });
                     }
                 }
@@ -280,11 +280,11 @@ namespace TubeSaver.Models
                 // if the address is expired
                 if (videoSize == 0)
                 {
-                    IWebCrawler Crawler = CrawlerFactory.CreateWebCrawler(Record.OriginalAddress);
+                    IWebCrawler crawler = CrawlerFactory.CreateWebCrawler(Record.OriginalAddress);
                     // crawl new download address based on original url
                     VideoInfo videoInfo = await Task.Run(() =>
                     {
-                        return Crawler.RetrieveSpecifyVideoInfo(Record.OriginalAddress, Record.Format, Record.Quality);
+                        return crawler.RetrieveSpecifyVideoInfo(Record.OriginalAddress, Record.Format, Record.Quality);
                     });
                     if (videoInfo != null)
                     {
@@ -473,10 +473,10 @@ namespace TubeSaver.Models
                 long videoSize = await RetrieveFileSizeAsync(Record.VideoAddress);
                 if (videoSize == 0)
                 {
-                    IWebCrawler Crawler = CrawlerFactory.CreateWebCrawler(Record.OriginalAddress);
+                    IWebCrawler crawler = CrawlerFactory.CreateWebCrawler(Record.OriginalAddress);
                     VideoInfo videoInfo = await Task.Run(() =>
                     {
-                        return Crawler.RetrieveSpecifyVideoInfo(Record.OriginalAddress, Record.Format, Record.Quality);
+                        return crawler.RetrieveSpecifyVideoInfo(Record.OriginalAddress, Record.Format, Record.Quality);
                     });
                     if (videoInfo == null)
                     {

@@ -29,7 +29,7 @@ namespace TubeSaver.ViewModels
         /// so each read sees the latest value.
         /// </summary>
         private volatile bool _newTaskVMIsShowing;
-        public const string DownloadVideosPropertyName = "DownloadingTasks";
+        public const string DownloadingTasksPropertyName = "DownloadingTasks";
         private RelayCommand<IList> _selectionChangedCommand;
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace TubeSaver.ViewModels
                 }
 
                 _downloadingTasks = value;
-                RaisePropertyChanged(DownloadVideosPropertyName);
+                RaisePropertyChanged(DownloadingTasksPropertyName);
             }
         }
 

@@ -46,19 +46,10 @@ namespace TubeSaver.ViewModels
         public const string AboutViewModelPropertyName = "AboutViewModel";
         private AboutViewModel _aboutViewModel = null;
 
-        /// <summary>
-        /// The property name string spells "IsShowModelWidnow" to match the property itself;
-        /// bindings and RaisePropertyChanged depend on this exact text, so rename both together or
-        /// neither.
-        /// </summary>
-        public const string IsShowDialogWndPropertyName = "IsShowModelWidnow";
+        public const string IsShowModelWidnowPropertyName = "IsShowModelWidnow";
         private bool _isShowModelWidnow = false;
 
-        /// <summary>
-        /// Holds "ModelWindowVM", the name of the property, not of this constant; keep it in step
-        /// with the property name.
-        /// </summary>
-        public const string DialogWindowVMPropertyName = "ModelWindowVM";
+        public const string ModelWindowVMPropertyName = "ModelWindowVM";
         private ViewModelBase _modelWindowVM = null;
         #endregion
 
@@ -146,7 +137,7 @@ namespace TubeSaver.ViewModels
                 if (_isShowModelWidnow != value)
                 {
                     _isShowModelWidnow = value;
-                    RaisePropertyChanged(IsShowDialogWndPropertyName);
+                    RaisePropertyChanged(IsShowModelWidnowPropertyName);
                 }
             }
         }
@@ -159,7 +150,7 @@ namespace TubeSaver.ViewModels
                 if (_modelWindowVM != value)
                 {
                     _modelWindowVM = value;
-                    RaisePropertyChanged(DialogWindowVMPropertyName);
+                    RaisePropertyChanged(ModelWindowVMPropertyName);
                 }
             }
         }

@@ -66,7 +66,7 @@ namespace TubeSaver.ViewModels
             }
         }
 
-        public const string SaveToPropertyName = "SaveDirectory";
+        public const string SaveDirectoryPropertyName = "SaveDirectory";
         public string SaveDirectory
         {
             get { return _saveDirectory; }
@@ -75,7 +75,7 @@ namespace TubeSaver.ViewModels
                 if (_saveDirectory != value)
                 {
                     _saveDirectory = value;
-                    RaisePropertyChanged(SaveToPropertyName);
+                    RaisePropertyChanged(SaveDirectoryPropertyName);
                 }
             }
         }
@@ -297,14 +297,14 @@ namespace TubeSaver.ViewModels
                 // in the catch block.
                 Uri uri = new Uri(SourceURL);
                 
-                IWebCrawler Crawler = CrawlerFactory.CreateWebCrawler(SourceURL);
-                if(Crawler == null)
+                IWebCrawler crawler = CrawlerFactory.CreateWebCrawler(SourceURL);
+                if(crawler == null)
                 {
                     ShowFailedMessageTips();
                     return;
                 }
 
-                this._videoInfo = await Task.Run(() => { return Crawler.RetrieveVideoInfo(SourceURL, false); });
+                this._videoInfo = await Task.Run(() => { return crawler.RetrieveVideoInfo(SourceURL, false); });
                 // A cancelled lookup, a null result or a video with no downloadable formats all
                 // count as failures.
                 if (_isCancelledRetrieveVideoInfo || _videoInfo == null || _videoInfo.DownloadMetadatas.Count == 0)
