@@ -82,9 +82,7 @@ namespace FendeVia.GoogleAnalytics.Core
                 // body.
                 response.EnsureSuccessStatusCode();
 
-                var bodyContent = await response.Content.ReadAsStringAsync();
-
-                return bodyContent;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -114,9 +112,7 @@ namespace FendeVia.GoogleAnalytics.Core
                 var response = await client.SendAsync(requestMessage);
                 response.EnsureSuccessStatusCode();
 
-                var bodyContent = await response.Content.ReadAsStringAsync();
-
-                return bodyContent;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 

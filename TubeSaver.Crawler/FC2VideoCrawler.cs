@@ -23,8 +23,7 @@ namespace TubeSaver.Crawler
 
         public override VideoInfo RetrieveVideoInfo(string originalAddress, bool decryptSignature = false)
         {
-            HttpWebRequest request;
-            request = (HttpWebRequest)System.Net.WebRequest.Create(originalAddress);
+            HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(originalAddress);
             request.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:10.0.2) Gecko/20100101 Firefox/10.0.2";
             request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
             request.Headers[HttpRequestHeader.AcceptEncoding] = "gzip, deflate";
@@ -53,7 +52,6 @@ namespace TubeSaver.Crawler
 
             HtmlWeb web = new HtmlWeb();
             var doc = web.Load(originalAddress);
-            var html = doc.DocumentNode.InnerHtml; ;
             var title = doc.DocumentNode.SelectSingleNode("//meta[@property='og:title']")
                             .Attributes["content"].Value;
             VideoInfo info = new VideoInfo(originalAddress)
@@ -71,7 +69,6 @@ namespace TubeSaver.Crawler
             metadata.IsUseMultiThreadDownload = false;
             metadata.CookieContainer = cc;
             var httpHeaders = new List<KeyValuePair<string, string>>();
-            var guid = Guid.NewGuid();
             httpHeaders.Add(new KeyValuePair<string, string>("User-Agent", "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:7.0.1) Gecko/20100101 Firefox/7.0.1"));
             httpHeaders.Add(new KeyValuePair<string, string>("Accept", "text/html,application/xhtml+xml,application/xml;q=0.9,*;q=0.8"));
             httpHeaders.Add(new KeyValuePair<string, string>("Accept-Encoding", "gzip, deflate"));
@@ -94,9 +91,7 @@ namespace TubeSaver.Crawler
             using (var response = request.GetResponse())
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
-                string s = reader.ReadToEnd();
-
-                return s;
+                return reader.ReadToEnd();
             }
         }
 

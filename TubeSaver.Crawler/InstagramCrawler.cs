@@ -12,7 +12,6 @@ namespace TubeSaver.Crawler
         {
             var web = new HtmlWeb();
             var doc = web.Load(originalAddress);
-            var html = doc.DocumentNode.InnerHtml;
             VideoInfo info = new VideoInfo(originalAddress)
             {
                 Name = doc.DocumentNode.SelectSingleNode("//meta[@property='og:title']")

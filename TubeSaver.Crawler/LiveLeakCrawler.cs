@@ -27,7 +27,6 @@ namespace TubeSaver.Crawler
             //http://www.liveleak.com/view?i=0f4_1439126932
             HtmlWeb web = new HtmlWeb();
             var doc = web.Load(originalAddress);
-            var html = doc.DocumentNode.InnerHtml;
             VideoInfo info = new VideoInfo(originalAddress);
             info.Name = doc.DocumentNode.SelectSingleNode("//title")
                                 .InnerText;

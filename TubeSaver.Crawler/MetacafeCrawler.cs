@@ -37,7 +37,6 @@ namespace TubeSaver.Crawler
                 var videoUrl = string.Format("http://cdn1.anyclip.com/{0}.mp4", match.Value);
                 HtmlWeb web = new HtmlWeb();
                 var doc = web.Load(originalAddress);
-                var html = doc.DocumentNode.InnerHtml;
                 VideoInfo info1 = new VideoInfo(originalAddress)
                 {
                     Name = doc.DocumentNode.SelectSingleNode("//meta[@property='og:title']")

@@ -68,97 +68,73 @@ namespace TubeSaver.GoogleAnalytics
         public async Task<SendingHitResult> SendInstallHitAsync()
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Install");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendUninstallHitAsync()
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Uninstall");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendUpgradeHitAsync(string upgradeFromVersion)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Upgrade", upgradeFromVersion);
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendStartWithAutoBootHitAsync()
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Start", "Automatic start at boot");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendStartWithManualHitAsync()
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Start", "Manual");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendExitWithClosingComputerHitAsync()
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Exit", "Exit at shutdown");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendExitWithManualHitAsync()
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Lifecycle, "Exit", "Manual");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendChangeStartWithWindowsAsync(bool isStartWithWindows)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Start With Windows", isStartWithWindows ? "True" : "False");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendMinimizeToSystemtrayAsync(bool isMinimizeToSystemtray)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Minimize To Systemtray", isMinimizeToSystemtray ? "True" : "False");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendMonitorClipboardAsync(bool isMonitorClipboard)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Is Monitor Clipboard", isMonitorClipboard ? "True" : "False");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendAutoStartUnfinishedTasksAsync(bool isAutoStartUnfinishedTasks)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Is Auto Start Unfinished Tasks", isAutoStartUnfinishedTasks ? "True" : "False");
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendChangeParallelDownloadCountAsync(int parallelDownloadCount)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Settings, "Parallel Download Count", parallelDownloadCount.ToString());
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendExceptionHitAsync(string description, BooleanFlag isFatal = BooleanFlag.True)
@@ -171,8 +147,7 @@ namespace TubeSaver.GoogleAnalytics
             }
 
             var exceptionTrack = GenerateExceptionTackingData(description, isFatal);
-            var result = await _hitsTracker.SendHit(SendMethod.Get, exceptionTrack);
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, exceptionTrack);
         }
 
         /// <summary>
@@ -195,25 +170,20 @@ namespace TubeSaver.GoogleAnalytics
             var eventTrack = NewEventTrackingData();
             eventTrack.EventTrackingParameters = eventTrackingParameters;
 
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendDownloadHitAsync(string websiteName)
         {
             var eventTrack = GenerateEventTackingData(EventCategory.Download, websiteName);
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public async Task<SendingHitResult> SendDownloadFailedHitAsync(string websiteName, string url)
         {
             // The URL becomes the label.
             var eventTrack = GenerateEventTackingData(EventCategory.DownloadFailed, websiteName, url);
-            var result = await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
-
-            return result;
+            return await _hitsTracker.SendHit(SendMethod.Get, eventTrack);
         }
 
         public void Initialize(string currentVersion)

@@ -559,7 +559,7 @@ namespace TubeSaver.Models
                     // The speed is the average byte delta over the last three ticks at most, which
                     // smooths out single spikes. The unit is bytes per 1.5 s tick, so the remaining
                     // ticks are turned into seconds.
-                    DownloadSpeed = (long)_recentSpeedQueue.Sum() / _recentSpeedQueue.Count;
+                    DownloadSpeed = _recentSpeedQueue.Sum() / _recentSpeedQueue.Count;
                     long remainingBytes = TotalBytes - BytesTransferred;
                     if (DownloadSpeed != 0)
                     {
@@ -624,9 +624,7 @@ namespace TubeSaver.Models
 
                     // A missing Content-Length yields 0, so a server that omits it makes the
                     // resource count as unavailable.
-                    var dataSize = (long)(response.Content.Headers.ContentLength ?? 0);
-
-                    var isSupportRange = response.Headers.AcceptRanges.Contains("bytes");
+                    var dataSize = response.Content.Headers.ContentLength ?? 0;
 
                     LogHelper.PrintLog($"Retrieve \"{Name}\" size sucessfully. size: {dataSize}");
 

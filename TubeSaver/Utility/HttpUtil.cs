@@ -20,9 +20,7 @@ namespace TubeSaver.Utility
             using (var client = new HttpClient())
             {
                 var response = await client.GetAsync(url);
-                var responseString = await response.Content.ReadAsStringAsync();
-
-                return responseString;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -48,9 +46,7 @@ namespace TubeSaver.Utility
                 {
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
 
-                    var responseString = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
-
-                    return responseString;
+                    return await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
                 }
             }
         }
@@ -98,9 +94,7 @@ namespace TubeSaver.Utility
                         // response body is returned.
                         httpResponseMessage.EnsureSuccessStatusCode();
 
-                        var responseString = await httpResponseMessage.Content.ReadAsStringAsync();
-
-                        return responseString;
+                        return await httpResponseMessage.Content.ReadAsStringAsync();
                     }
                 }
             }

@@ -455,7 +455,7 @@ namespace TubeSaver.ViewModels
             SupportedQualities.Clear();
             var downloadMetadatas = _videoInfo.DownloadMetadatas
                 .Where(md => md.Format == SelectedSourceFormat)
-                .OrderBy(md => (int)md.Quality);
+                .OrderBy(md => md.Quality);
 
             downloadMetadatas.ToList().ForEach(md =>
             {
